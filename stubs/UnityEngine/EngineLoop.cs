@@ -28,8 +28,33 @@ namespace UnityEngine
         /// <summary>True once Application.Quit was called; the host ends its loop.</summary>
         public static bool QuitRequested { get; internal set; }
 
+        private static readonly List<KeyValuePair<float, Action>> timers = new List<KeyValuePair<float, Action>>();
+        private static readonly List<Action> frameCallbacks = new List<Action>();
+
         /// <summary>Queues an action to run on the loop's thread at the start of the next frame.</summary>
         public static void Post(Action action) => posted.Enqueue(action);
+
+        /// <summary>Runs an action on the loop once the given game time has passed (for plugin stand-ins).</summary>
+        public static IDisposable Schedule(float delaySeconds, Action action)
+        {
+            var entry = new KeyValuePair<float, Action>(Time.time + delaySeconds, action);
+            Post(() => timers.Add(entry));
+            return new Disposer(() => Post(() => timers.Remove(entry)));
+        }
+
+        /// <summary>Calls an action once every frame, after Update, until disposed (for plugin stand-ins).</summary>
+        public static IDisposable EveryFrame(Action action)
+        {
+            frameCallbacks.Add(action);
+            return new Disposer(() => frameCallbacks.Remove(action));
+        }
+
+        private sealed class Disposer : IDisposable
+        {
+            private Action dispose;
+            public Disposer(Action dispose) { this.dispose = dispose; }
+            public void Dispose() { dispose?.Invoke(); dispose = null; }
+        }
 
         /// <summary>Runs one frame, advancing the clock by deltaTime seconds.</summary>
         public static void Step(float deltaTime)
@@ -54,6 +79,12 @@ namespace UnityEngine
                 if (b.enabled && b.started && !b.destroyed && b.gameObject.activeInHierarchy) Scene.Call(b, "Update");
 
             RunInvokes();
+            foreach (var timer in timers.Where(t => t.Key <= Time.time).ToArray())
+            {
+                timers.Remove(timer);
+                Safely(timer.Value);
+            }
+            foreach (var callback in frameCallbacks.ToArray()) Safely(callback);
             RunCoroutines(false);
             foreach (var b in Scene.Behaviours())
                 if (b.enabled && b.started && !b.destroyed && b.gameObject.activeInHierarchy) Scene.Call(b, "LateUpdate");
@@ -82,6 +113,8 @@ namespace UnityEngine
             coroutines.Clear();
             invocations.Clear();
             destroys.Clear();
+            timers.Clear();
+            frameCallbacks.Clear();
             while (posted.TryDequeue(out _)) { }
             QuitRequested = false;
             Time.time = Time.realtimeSinceStartup = 0;
