@@ -37,7 +37,7 @@ public class UserAvatar : MonoBehaviour
         aspectFitter.aspectRatio = ((float) tex.width / tex.height);
     }
 
-    public void Init(string url, string initials)
+    public void Init(string url, string initials = null)
     {
         if (initials != null)
         {

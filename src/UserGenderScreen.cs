@@ -33,7 +33,7 @@ public class UserGenderScreen : BaseScreen
     {
         // Checked every frame, so Next stays disabled until a gender other than Undefined is
         // chosen.
-        nextButton.interactable = genderPicker.GetGender() != Gender.Undefined;
+        nextButton.interactable = genderPicker.GetGender() != UserGender.NotSpecified;
     }
 
     public void Next_Click()

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -16,6 +15,11 @@ using RxObservable = System.Reactive.Linq.Observable;
 
 namespace UniRx
 {
+    public struct Unit
+    {
+        public static readonly Unit Default = new Unit();
+    }
+
     public interface IMessageBroker
     {
         void Publish<T>(T message);
@@ -59,7 +63,7 @@ namespace UniRx
     {
         public static IObservable<long> Timer(TimeSpan dueTime) => RxObservable.Timer(dueTime, MainThreadScheduler.Instance);
         public static IObservable<long> Timer(TimeSpan dueTime, TimeSpan period) => RxObservable.Timer(dueTime, period, MainThreadScheduler.Instance);
-        public static IObservable<Unit> Start(Action action) => RxObservable.Start(action, TaskPoolScheduler.Default);
+        public static IObservable<Unit> Start(Action action) => RxObservable.Start(action, TaskPoolScheduler.Default).Select(_ => Unit.Default);
         public static IObservable<T> Start<T>(Func<T> function) => RxObservable.Start(function, TaskPoolScheduler.Default);
         public static IObservable<T> ObserveOnMainThread<T>(this IObservable<T> source) => source.ObserveOn(MainThreadScheduler.Instance);
 
@@ -82,6 +86,13 @@ namespace UniRx
                 });
             });
         }
+    }
+
+    public static class ObservableExtensions
+    {
+        public static IDisposable Subscribe<T>(this IObservable<T> source) => source.Subscribe(_ => { });
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => System.ObservableExtensions.Subscribe(source, onNext);
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) => System.ObservableExtensions.Subscribe(source, onNext, onError);
     }
 
     public static class UnityUIComponentExtensions
@@ -128,6 +139,12 @@ namespace UniRx
 }
 
 namespace UniRx.Triggers
+{
+    /// <summary>The app imports this namespace; the trigger it calls is reached from UniRx as well.</summary>
+    public static class TriggerNamespace { }
+}
+
+namespace UniRx
 {
     public static class ObservableTriggerExtensions
     {

@@ -91,12 +91,18 @@ namespace UnityEngine
                         yield return f;
         }
 
-        private static bool IsStandIn(Type t) =>
-            t.Assembly == typeof(Object).Assembly || t.Assembly.GetName().Name == "Plugins";
+        /// <summary>The scene holds one of these: a screen (a BaseScreen) or a singleton service (a static Instance).</summary>
+        private static bool IsSceneSingleton(Type t)
+        {
+            if (t.Assembly == typeof(Object).Assembly || t.Assembly.GetName().Name == "Plugins") return false;
+            if (t.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) != null) return true;
+            for (var b = t; b != null; b = b.BaseType) if (b.Name == "BaseScreen") return true;
+            return false;
+        }
 
         /// <summary>
-        /// Fills the null serialized fields the way the scene file would: an object of the app's own
-        /// type that the scene already holds (a screen, popup or service), else a new child holding the
+        /// Fills the null serialized fields the way the scene file would: a screen, popup or service
+        /// that the scene already holds, else a new child holding the
         /// component; a GameObject field takes a scene object of its name where there is one; a prefab
         /// (a field named so) is made outside the scene; assets get blank placeholders.
         /// </summary>
@@ -140,7 +146,7 @@ namespace UnityEngine
             {
                 if (Concrete.TryGetValue(type, out var concrete)) type = concrete;
                 if (type.IsAbstract || type == typeof(MonoBehaviour) || type == typeof(Behaviour) || type == typeof(Component)) return null;
-                if (!prefab && !IsStandIn(type))
+                if (!prefab && IsSceneSingleton(type))
                 {
                     var existing = objects.Where(g => !g.destroyed && g.inScene).SelectMany(g => g.components)
                         .FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);

@@ -21,6 +21,8 @@ using Assets.Scripts.Common.Services.API.Models.PushNotifications;
 using Assets.Scripts.Common.Services.API.Models.Horoscope;
 using Assets.Scripts.Common.Services.IAP;
 using Assets.Scripts.Common.Services.API.Models.Responses;
+using Assets.Scripts.UI.Utils.Extensions;
+using Enums = Assets.Scripts.UI.Utils.Enums;
 
 namespace Assets.Scripts.Common
 {
@@ -437,7 +439,7 @@ namespace Assets.Scripts.Common
                             ShowScreen<UserNameScreen>(false);
                             userNameScreen.Init(profile);
                         }
-                        else if (profile.Gender == Gender.NOT_SET)
+                        else if (profile.Gender == UserGender.NotSpecified)
                         {
                             ShowScreen<UserGenderScreen>();
                             userGenderScreen.Init(profile);
@@ -481,7 +483,7 @@ namespace Assets.Scripts.Common
                 case 4:
 
                     {
-                        if (string.IsNullOrEmpty(profile.FirstName) || profile.Gender == Gender.NOT_SET || profile.DateOfBirth == null || string.IsNullOrEmpty(profile.PlaceId) || profile.Longitude == 0 || profile.Latitude == 0)
+                        if (string.IsNullOrEmpty(profile.FirstName) || profile.Gender == UserGender.NotSpecified || profile.DateOfBirth == null || string.IsNullOrEmpty(profile.PlaceId) || profile.Longitude == 0 || profile.Latitude == 0)
                         {
                             addPersonManuallyScreen.Activate();
                             ShowScreen<AddPersonManuallyScreen>();
@@ -945,7 +947,7 @@ namespace Assets.Scripts.Common
                         MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = "sub_addpersonaldata" }));
                         buySubscriptionScreen.Init(LocalizationService.Instance.GetTextByKey("BuySubscription_CancelationMessage3"), onSuccess, onFail);
                     });
-                }, isSkippable: true);
+                }, withBackButton: true);
 
             };
 

@@ -310,7 +310,7 @@ namespace Assets.Scripts.UI
                  profile.DateOfBirth.Value.TimeOfDay != timepicker.PickedTime ||
                  profile.PlaceId != placeAutocomplete.SelectedPlace.PlaceId ||
                  IsAvatarChanged) && 
-                genderPicker.GetGender() != Enums.Gender.NotSet &&
+                genderPicker.GetGender() != UserGender.NotSpecified &&
                 firstNameInput.Validate() &&
                 lastNameInput.Validate();
         }

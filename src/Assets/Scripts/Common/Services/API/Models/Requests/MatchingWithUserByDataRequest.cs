@@ -58,7 +58,7 @@ namespace Assets.Scripts.Common.Services.API.Models.Requests
             PlaceName = string.Empty;
             FirstName = string.Empty;
             LastName = string.Empty;
-            Gender = UserGender.Unknown;
+            Gender = UserGender.NotSpecified;
         }
 
         /// <summary>

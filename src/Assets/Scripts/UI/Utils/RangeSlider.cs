@@ -1,0 +1,41 @@
+using System;
+using UnityEngine;
+
+namespace Assets.Scripts.UI.Utils
+{
+    /// <summary>
+    /// A slider with two handles between MinValue and MaxValue. Setting a handle keeps it inside the
+    /// limits and on its side of the other handle, and raises its event.
+    /// </summary>
+    public class RangeSlider : MonoBehaviour
+    {
+        public event Action<float> MinValueChanged;
+        public event Action<float> MaxValueChanged;
+
+        private float selectedMin;
+        private float selectedMax;
+
+        public float MinValue { get; set; }
+        public float MaxValue { get; set; } = 1;
+
+        public float SelectedMinValue
+        {
+            get { return selectedMin; }
+            set
+            {
+                selectedMin = Mathf.Clamp(value, MinValue, Math.Max(MinValue, Math.Min(MaxValue, selectedMax)));
+                MinValueChanged?.Invoke(selectedMin);
+            }
+        }
+
+        public float SelectedMaxValue
+        {
+            get { return selectedMax; }
+            set
+            {
+                selectedMax = Mathf.Clamp(value, Math.Min(MaxValue, Math.Max(MinValue, selectedMin)), MaxValue);
+                MaxValueChanged?.Invoke(selectedMax);
+            }
+        }
+    }
+}
