@@ -65,15 +65,15 @@ namespace UnityEngine
             Time.realtimeSinceStartup += deltaTime;
             while (posted.TryDequeue(out var action)) Safely(action);
 
-            var first = Time.frameCount == 0;
+            // The app gains focus once, on the first frame, before the first Start.
+            if (Time.frameCount == 0)
+                foreach (var b in Scene.Behaviours()) Scene.Call(b, "OnApplicationFocus", true);
             foreach (var b in Scene.Behaviours())
                 if (b.enabled && b.awoken && !b.started && !b.destroyed && b.gameObject.activeInHierarchy)
                 {
                     b.started = true;
                     Scene.Call(b, "Start");
                 }
-            if (first)
-                foreach (var b in Scene.Behaviours()) Scene.Call(b, "OnApplicationFocus", true);
 
             foreach (var b in Scene.Behaviours())
                 if (b.enabled && b.started && !b.destroyed && b.gameObject.activeInHierarchy) Scene.Call(b, "Update");

@@ -119,7 +119,14 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+
+        /// <summary>
+        /// There is no scene file to say which components an object holds: one that the code asks
+        /// for and the object lacks is taken to be part of the scene, and added.
+        /// </summary>
+        public Component GetComponent(Type type) =>
+            components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)) ??
+            (type.IsAbstract || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || destroyed ? null : AddComponent(type));
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -141,7 +148,7 @@ namespace UnityEngine
         {
             for (var t = transform; t != null; t = t.parent)
             {
-                var c = t.gameObject.GetComponent<T>();
+                var c = t.gameObject.GetComponents<T>().FirstOrDefault();
                 if (c != null) return c;
             }
             return default(T);

@@ -121,6 +121,9 @@ namespace UnityEngine
                     field.SetValue(owner, Array.CreateInstance(type.GetElementType(), 0));
                 else if (field.GetValue(owner) == null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                     field.SetValue(owner, Activator.CreateInstance(type));
+                else if (field.GetValue(owner) == null && type.IsClass && !type.IsAbstract && type != typeof(string) &&
+                         type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
+                    field.SetValue(owner, Activator.CreateInstance(type));
             }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Assets.Scripts.UI.Utils.Datepicker
 {
@@ -62,10 +61,6 @@ namespace Assets.Scripts.UI.Utils.Datepicker
             for (var i = 0; i < values.Count; i++)
             {
                 var item = Instantiate(pickerItemPrefab, container);
-                if (item.GetComponent<Button>() == null)
-                {
-                    item.gameObject.AddComponent<Button>();
-                }
                 item.Init(values[i].Key, values[i].Value, CalculatePositionInScroll(values.Count, i), scroll, alignment);
                 items.Add(item);
             }

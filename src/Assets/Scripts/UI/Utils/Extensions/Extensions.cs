@@ -24,7 +24,7 @@ namespace Assets.Scripts.UI.Utils.Extensions
         {
             foreach (Transform child in transform)
             {
-                var component = child.GetComponent<T>();
+                var component = child.GetComponents<T>().FirstOrDefault();
                 if (component == null || !predicate(component)) continue;
                 child.SetParent(null);
                 UnityEngine.Object.Destroy(child.gameObject);
@@ -32,12 +32,12 @@ namespace Assets.Scripts.UI.Utils.Extensions
         }
 
         public static int CountChildren<T>(this Transform transform) where T : Component =>
-            transform.Cast<Transform>().Count(child => child.GetComponent<T>() != null);
+            transform.Cast<Transform>().Count(child => child.GetComponents<T>().Length > 0);
 
         public static void ActivateChildren<T>(this Transform transform) where T : Component
         {
             foreach (Transform child in transform)
-                if (child.GetComponent<T>() != null) child.gameObject.SetActive(true);
+                if (child.GetComponents<T>().Length > 0) child.gameObject.SetActive(true);
         }
     }
 

@@ -1,0 +1,50 @@
+// The start's scene root, built in code the way the scene file would build it: the services, the
+// inactive "services" object that ScreensManager switches on, then the canvas with ScreensManager,
+// whose screens start hidden (shouldHideOnStart) as in the scene.
+using System.Reflection;
+using Assets.Scripts.Common;
+using Assets.Scripts.Common.Services;
+using Assets.Scripts.Common.Services.API;
+using Assets.Scripts.Common.Services.ChatService;
+using Assets.Scripts.Common.Services.Facebook;
+using Assets.Scripts.Common.Services.IAP;
+using Assets.Scripts.Common.Services.Navigation;
+using Assets.Scripts.UI.Base;
+using Assets.Scripts.UI.Utils;
+using UnityEngine;
+
+public static class AppScene
+{
+    public static ScreensManager Build()
+    {
+        var root = new GameObject("Services");
+        root.AddComponent<LocalizationService>();
+        root.AddComponent<SharedContent>();
+        root.AddComponent<Navigator>();
+        root.AddComponent<APIService>();
+        root.AddComponent<ChatService>();
+
+        var services = new GameObject("services");
+        services.SetActive(false);
+        services.AddComponent<FacebookService>();
+        services.AddComponent<FirebaseService>();
+        services.AddComponent<IAPService>();
+        services.AddComponent<GalleryService>();
+        services.AddComponent<NativeShare>();
+
+        var canvas = new GameObject("Canvas");
+        canvas.AddComponent<Canvas>();
+        canvas.SetActive(false);
+        canvas.AddComponent<ToastManager>();
+        var screensManager = new GameObject("ScreensManager");
+        screensManager.transform.SetParent(canvas.transform);
+        var manager = screensManager.AddComponent<ScreensManager>();
+        var hideOnStart = typeof(BaseScreen).GetField("shouldHideOnStart", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (var screen in canvas.GetComponentsInChildren<BaseScreen>(true))
+        {
+            hideOnStart.SetValue(screen, true);
+        }
+        canvas.SetActive(true);
+        return manager;
+    }
+}

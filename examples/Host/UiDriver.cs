@@ -1,0 +1,104 @@
+// Drives the UI from standard input, as a user's taps and typing would: it names objects by their
+// path in the scene, and calls only what a tap or an edit calls (a button's onClick, a toggle's isOn,
+// an input field's text), or a method that a button in the scene file is wired to.
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using AdvancedInputFieldPlugin;
+using Assets.Scripts.Common.Messages;
+using Assets.Scripts.Common.Services.Navigation;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UiDriver
+{
+    private readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
+
+    public UiDriver()
+    {
+        MessageBroker.Default.Receive<CurrentScreenMessage>().Subscribe(m => Console.WriteLine("[screen] " + m.Payload.Name));
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) lines.Enqueue(line);
+        }) { IsBackground = true }.Start();
+    }
+
+    public void Poll()
+    {
+        while (lines.TryDequeue(out var line))
+        {
+            try { Run(line.Trim()); }
+            catch (Exception e) { Console.WriteLine("[driver] " + e.Message); }
+        }
+    }
+
+    public static GameObject Find(string path)
+    {
+        var parts = path.Split('/');
+        var found = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+            .Where(g => g.name == parts.Last() && Matches(g.transform, parts)).ToArray();
+        if (found.Length == 0) throw new ArgumentException("no active object at " + path);
+        return found[0];
+    }
+
+    private static bool Matches(Transform t, string[] parts)
+    {
+        for (var i = parts.Length - 1; i >= 0; i--, t = t.parent)
+        {
+            while (t != null && t.name != parts[i]) { if (i == parts.Length - 1) return false; t = t.parent; }
+            if (t == null) return false;
+        }
+        return true;
+    }
+
+    private void Run(string line)
+    {
+        var words = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return;
+        switch (words[0])
+        {
+            case "help":
+                Console.WriteLine("screen | show <path> | click <path> | type <path> <text> | toggle <path> | call <path> <Component.Method> | quit");
+                break;
+            case "screen":
+                Console.WriteLine("[screen] " + Navigator.Instance.CurrentScreen?.GetType().Name);
+                break;
+            case "show":
+                Show(Find(words[1]).transform, "");
+                break;
+            case "click":
+                Find(words[1]).GetComponent<Button>().OnPointerClick(null);
+                break;
+            case "type":
+                Find(words[1]).GetComponent<AdvancedInputField>().Type(words.Length > 2 ? words[2] : string.Empty);
+                break;
+            case "toggle":
+                var toggle = Find(words[1]).GetComponent<Toggle>();
+                toggle.isOn = !toggle.isOn;
+                break;
+            case "call":
+                var target = words[2].Split('.');
+                var component = Find(words[1]).GetComponents<Component>().First(c => c.GetType().Name == target[0]);
+                component.GetType().GetMethod(target[1]).Invoke(component, null);
+                break;
+            case "quit":
+                Application.Quit();
+                break;
+            default:
+                Console.WriteLine("[driver] unknown command; try help");
+                break;
+        }
+    }
+
+    private static void Show(Transform t, string indent)
+    {
+        if (!t.gameObject.activeInHierarchy) return;
+        var text = t.GetComponents<Text>().FirstOrDefault()?.text ?? t.GetComponents<AdvancedInputField>().FirstOrDefault()?.GetText();
+        var kinds = string.Join(",", t.gameObject.GetComponents<Component>().Skip(1).Select(c => c.GetType().Name));
+        Console.WriteLine(indent + t.name + " [" + kinds + "]" + (text != null ? " \"" + text + "\"" : ""));
+        foreach (Transform child in t) Show(child, indent + "  ");
+    }
+}
