@@ -61,7 +61,7 @@ public class UiDriver
         switch (words[0])
         {
             case "help":
-                Console.WriteLine("screen | show <path> | click <path> | type <path> <text> | toggle <path> | call <path> <Component.Method> | quit");
+                Console.WriteLine("screen | show <path> | click <path> | type <path> <text> | toggle <path> | call <path> <Component.Method> [argument] | quit");
                 break;
             case "screen":
                 Console.WriteLine("[screen] " + Navigator.Instance.CurrentScreen?.GetType().Name);
@@ -80,9 +80,13 @@ public class UiDriver
                 toggle.isOn = !toggle.isOn;
                 break;
             case "call":
-                var target = words[2].Split('.');
+                var call = words[2].Split(new[] { ' ' }, 2);
+                var target = call[0].Split('.');
                 var component = Find(words[1]).GetComponents<Component>().First(c => c.GetType().Name == target[0]);
-                component.GetType().GetMethod(target[1]).Invoke(component, null);
+                var method = component.GetType().GetMethod(target[1]);
+                var parameters = method.GetParameters();
+                method.Invoke(component, parameters.Length == 0 ? null
+                    : new[] { Convert.ChangeType(call[1], parameters[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) });
                 break;
             case "quit":
                 Application.Quit();

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -103,7 +104,7 @@ namespace UnityEngine
         /// <summary>
         /// Fills the null serialized fields the way the scene file would: a screen, popup or service
         /// that the scene already holds, else a new child holding the
-        /// component; a GameObject field takes a scene object of its name where there is one; a prefab
+        /// component; a GameObject field takes a root scene object of its name where there is one; a prefab
         /// (a field named so) is made outside the scene; assets get blank placeholders.
         /// </summary>
         internal static void BindSerializedFields(Component owner)
@@ -125,6 +126,26 @@ namespace UnityEngine
                          type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
                     field.SetValue(owner, Activator.CreateInstance(type));
             }
+            JoinScrollContents(owner);
+        }
+
+        /// <summary>
+        /// A scroll view's content is the container beside it: a ScrollRect field named "daysScroll"
+        /// (or "...ScrollRect") scrolls the Transform field "daysContainer" of the same component.
+        /// </summary>
+        private static void JoinScrollContents(Component owner)
+        {
+            var fields = SerializedFields(owner.GetType()).ToList();
+            foreach (var scrollField in fields.Where(f => typeof(UI.ScrollRect).IsAssignableFrom(f.FieldType)))
+            {
+                var prefix = Regex.Replace(scrollField.Name, "Scroll(Rect)?$", "");
+                if (prefix == scrollField.Name || !(scrollField.GetValue(owner) is UI.ScrollRect scroll) || scroll == null) continue;
+                var containerField = fields.FirstOrDefault(f => typeof(Transform).IsAssignableFrom(f.FieldType) &&
+                                                                f.Name.StartsWith(prefix) && f.Name.EndsWith("Container"));
+                if (!(containerField?.GetValue(owner) is RectTransform container) || container == null) continue;
+                container.SetParent(scroll.viewport != null ? scroll.viewport : scroll.transform, false);
+                scroll.content = container;
+            }
         }
 
         // Fields typed with an abstract UI base are bound to a concrete component.
@@ -141,7 +162,7 @@ namespace UnityEngine
             var prefab = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
             if (type == typeof(GameObject))
             {
-                var existing = prefab ? null : objects.FirstOrDefault(g => !g.destroyed && g.inScene && g.name == fieldName);
+                var existing = prefab ? null : objects.FirstOrDefault(g => !g.destroyed && g.inScene && g.transform.parent == null && g.name == fieldName);
                 return existing ?? NewChild(owner, fieldName, prefab);
             }
             if (typeof(Transform).IsAssignableFrom(type)) return NewChild(owner, fieldName, prefab).transform;
@@ -166,6 +187,7 @@ namespace UnityEngine
 
         private static GameObject NewChild(Component owner, string name, bool prefab)
         {
+            if (owner.GetType().Assembly == typeof(Object).Assembly) name = Regex.Replace(name, "(Field|Value)$", "");
             if (prefab) return new GameObject(name, false, true);
             var go = new GameObject(name, owner.gameObject.inScene, true);
             go.transform.SetParent(owner.transform, false);
