@@ -16,8 +16,9 @@ public class UiDriver
 {
     private readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
 
-    public UiDriver()
+    public UiDriver(bool readConsole = true)
     {
+        if (!readConsole) return;
         MessageBroker.Default.Receive<CurrentScreenMessage>().Subscribe(m => Console.WriteLine("[screen] " + m.Payload.Name));
         new Thread(() =>
         {
@@ -54,7 +55,8 @@ public class UiDriver
         return true;
     }
 
-    private void Run(string line)
+    /// <summary>Runs one command, as typed on standard input.</summary>
+    public void Run(string line)
     {
         var words = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return;

@@ -94,6 +94,8 @@ namespace DG.Tweening
         internal static readonly List<Tween> active = new List<Tween>();
         private static IDisposable loop;
 
+        static DOTween() => EngineLoop.Resetting += () => { active.Clear(); loop = null; };
+
         internal static T Track<T>(T tween) where T : Tween
         {
             active.Add(tween);

@@ -86,6 +86,8 @@ namespace SendBird
             public long CreatedAt;
         }
 
+        static ChatServer() => EngineLoop.Resetting += Reset;
+
         internal static readonly Dictionary<string, User> Users = new Dictionary<string, User>();
         internal static readonly List<ChannelState> Channels = new List<ChannelState>();
         private static long nextMessageId = 1;
@@ -100,6 +102,7 @@ namespace SendBird
             Users.Clear();
             Channels.Clear();
             SendBirdClient.Disconnect(null);
+            SendBirdClient.PushTokens.Clear();
         }
 
         internal static UserMessage AddUserMessage(ChannelState c, string userId, string text)

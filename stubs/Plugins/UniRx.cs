@@ -31,6 +31,8 @@ namespace UniRx
         public static readonly IMessageBroker Default = new MessageBroker();
         private readonly Dictionary<Type, object> subjects = new Dictionary<Type, object>();
 
+        public MessageBroker() => EngineLoop.Resetting += subjects.Clear;
+
         public void Publish<T>(T message)
         {
             if (subjects.TryGetValue(typeof(T), out var subject)) ((ISubject<T>)subject).OnNext(message);

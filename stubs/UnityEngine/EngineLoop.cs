@@ -105,9 +105,13 @@ namespace UnityEngine
             return condition();
         }
 
+        /// <summary>Raised by Reset, so that stand-ins with state of their own start afresh too.</summary>
+        public static event Action Resetting;
+
         /// <summary>Drops the whole scene and every pending callback, for a fresh start in the same process.</summary>
         public static void Reset()
         {
+            Resetting?.Invoke();
             foreach (var go in Scene.All()) if (go.transform.parent == null) Scene.DestroyNow(go);
             Scene.Clear();
             coroutines.Clear();

@@ -1,0 +1,176 @@
+using System;
+using System.IO;
+using System.Linq;
+using Assets.Scripts.Common;
+using Assets.Scripts.Common.Services.API;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Launch, sign-up, log-in, Facebook, password reset and onboarding, from the start.</summary>
+public class EntryTests
+{
+    private static int count;
+    public static string NewEmail() => "user" + DateTime.UtcNow.Ticks + "-" + ++count + "@example.com";
+
+    public static void SignUp(TestApp app, string email, string password = "secret123")
+    {
+        app.Do("type signInScreen/emailInput " + email);
+        app.Do("type signInScreen/passwordInput " + password);
+        app.Do("call signInScreen SignInScreen.Confirm_Click");
+    }
+
+    public static void PickPlace(TestApp app, string screen, string input, string place)
+    {
+        app.Do("type " + screen + "/placeInputField " + input);
+        app.Until(() => app.Find(screen + "/autocompleteValuesContainer").transform.childCount > 0, "place predictions");
+        var item = app.Find(screen + "/autocompleteValuesContainer").transform.Cast<Transform>()
+            .First(t => t.GetComponentsInChildren<UnityEngine.UI.Text>().Any(x => x.text == place));
+        item.GetComponentsInChildren<UnityEngine.UI.Button>().Single().OnPointerClick(null);
+        app.Until(() => app.Input(screen + "/placeInputField") == place, "the place");
+        app.Step(30);
+    }
+
+    /// <summary>Onboarding flow 1 step by step, from sign-up to the dashboard.</summary>
+    public static void OnboardStepByStep(TestApp app, string email)
+    {
+        SignUp(app, email);
+        app.UntilScreen("UserNameScreen");
+        app.Do("type userNameScreen/firstNameInput Ann");
+        app.Do("call userNameScreen UserNameScreen.Next_Click");
+        app.UntilScreen("UserGenderScreen");
+        app.Do("toggle userGenderScreen/femaleToggle");
+        app.Do("call userGenderScreen UserGenderScreen.Next_Click");
+        app.UntilScreen("UserBirtdateScreen");
+        app.Do("click yearsContainer/1990");
+        app.Do("click monthsContainer/May");
+        app.Do("click daysContainer/04");
+        app.Step(20);
+        app.Do("call userBirtdateScreen UserBirtdateScreen.Next_Click");
+        app.UntilScreen("UserSignScreen");
+        Assert.Equal("Taurus", app.Text("userSignScreen/signNameLabel"));
+        app.UntilScreen("UserBirthtimeScreen");
+        app.Do("call userBirthtimeScreen UserBirthtimeScreen.Next_Click true");
+        app.UntilScreen("UserBirthPlaceScreen");
+        PickPlace(app, "userBirthPlaceScreen", "Par", "Paris, France");
+        app.Do("call userBirthPlaceScreen UserBirthPlaceScreen.Next_Click");
+        app.UntilScreen("UserPhotoScreen");
+        app.Do("call userPhotoScreen UserPhotoScreen.Skip_Click");
+        app.UntilScreen("MatchingScreen");
+    }
+
+    [Fact]
+    public void LaunchShowsSignUpThenASavedSessionGoesOnWhereItStopped()
+    {
+        string data;
+        using (var app = new TestApp(3))
+        {
+            Assert.Equal("SignInScreen", app.Screen);
+            SignUp(app, NewEmail());
+            app.UntilScreen("UserNameScreen");
+            data = app.DataPath;
+        }
+
+        // The saved token has expired: the session refreshes it before loading the profile.
+        var auth = JObject.Parse(File.ReadAllText(Path.Combine(data, "playerprefs.json")))["authInfo"].ToString();
+        var expired = JObject.Parse(auth);
+        expired["ExpireDateUTC"] = DateTime.UtcNow.AddMinutes(-1);
+        PlayerPrefs.SetString("authInfo", expired.ToString());
+        using (var app = new TestApp(3, data))
+        {
+            app.UntilScreen("UserNameScreen");
+            Assert.NotEqual(expired["access_token"].ToString(), APIService.Instance.AuthInfo.AccessToken);
+            Assert.True(APIService.Instance.AuthInfo.ExpireDateUTC > DateTime.UtcNow);
+        }
+    }
+
+    [Fact]
+    public void SignUpShowsFieldErrorsThenStartsOnboardingByFlow()
+    {
+        using (var app = new TestApp(1))
+        {
+            SignUp(app, "not-an-email", "ab");
+            Assert.Equal("Invalid format", app.Text("signInScreen/emailInput/validationErrorLabel"));
+            // The client takes 5 letters; the server asks for 8.
+            SignUp(app, NewEmail(), "abcde");
+            app.Until(() => app.Text("signInScreen/passwordInput/validationErrorLabel").Contains("too short"), "the server's password error");
+            SignUp(app, NewEmail());
+            app.UntilScreen("UserNameScreen");
+        }
+    }
+
+    [Fact]
+    public void LogInShowsTheServersErrorThenLogsIn()
+    {
+        var email = NewEmail();
+        using (var app = new TestApp(1))
+        {
+            SignUp(app, email);
+            app.UntilScreen("UserNameScreen");
+        }
+        using (var app = new TestApp(1))
+        {
+            app.Do("call signInScreen SignInScreen.GoToLogIn_Click");
+            app.UntilScreen("LoginScreen");
+            app.Do("type logInScreen/emailInput " + email);
+            app.Do("type logInScreen/passwordInput wrongpass");
+            app.Do("call logInScreen LoginScreen.Confirm_Click");
+            app.Until(() => app.Text("logInScreen/emailInput/validationErrorLabel") == "Invalid credentials given.", "the login error");
+            app.Do("type logInScreen/passwordInput secret123");
+            app.Do("call logInScreen LoginScreen.Confirm_Click");
+            app.UntilScreen("UserNameScreen");
+        }
+    }
+
+    [Fact]
+    public void FacebookLogInMakesTheAccountAndStartsOnboarding()
+    {
+        Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_ACCOUNT", "fb" + DateTime.UtcNow.Ticks);
+        using (var app = new TestApp(1))
+        {
+            app.Step(30);
+            app.Do("call signInScreen SignInScreen.FacebookLogin_Click");
+            app.UntilScreen("UserNameScreen");
+            Assert.EndsWith("@facebook.example", SharedContent.Instance.UserProfile.Email);
+        }
+    }
+
+    [Fact]
+    public void ResetPasswordAnswersKnownAndUnknownEmails()
+    {
+        var email = NewEmail();
+        using (var app = new TestApp(1))
+        {
+            SignUp(app, email);
+            app.UntilScreen("UserNameScreen");
+        }
+        using (var app = new TestApp(1))
+        {
+            app.Do("call signInScreen SignInScreen.GoToLogIn_Click");
+            app.Do("call logInScreen LoginScreen.GoToResetPassword_Click");
+            app.UntilScreen("ResetPasswordScreen");
+            app.Do("type resetPasswordScreen/emailInputField nobody@example.com");
+            app.Do("call resetPasswordScreen ResetPasswordScreen.ResetPassword_Click");
+            app.Until(() => app.Toasts.Any(t => t.Contains("no user registered")), "the unknown-email error");
+            // Back, and in again once the screen has gone: it takes input anew.
+            app.Do("call Services Navigator.GoBack");
+            app.Step(30);
+            app.Do("call logInScreen LoginScreen.GoToResetPassword_Click");
+            app.Do("type resetPasswordScreen/emailInputField " + email);
+            app.Do("call resetPasswordScreen ResetPasswordScreen.ResetPassword_Click");
+            app.Until(() => app.Shown("resetPasswordScreen/doneButton"), "the done state");
+        }
+    }
+
+    [Fact]
+    public void OnboardingStepByStepEndsOnTheDashboard()
+    {
+        using (var app = new TestApp(1))
+        {
+            OnboardStepByStep(app, NewEmail());
+            var profile = SharedContent.Instance.UserProfile;
+            Assert.Equal("Paris, France", profile.PlaceName);
+            Assert.Equal(new DateTime(1990, 5, 4, 12, 0, 0), profile.DateOfBirth);
+        }
+    }
+}
