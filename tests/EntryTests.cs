@@ -173,4 +173,46 @@ public class EntryTests
             Assert.Equal(new DateTime(1990, 5, 4, 12, 0, 0), profile.DateOfBirth);
         }
     }
+
+    /// <summary>Fills the add-person form: names, gender, date (time stays off), place.</summary>
+    public static void FillPersonForm(TestApp app, string first, string last, string genderToggle, string year)
+    {
+        app.Do("type addPersonManuallyScreen/firstNameInput " + first);
+        app.Do("type addPersonManuallyScreen/lastNameInput " + last);
+        app.Do("toggle addPersonManuallyScreen/" + genderToggle);
+        app.Do("click addPersonManuallyScreen/yearsContainer/" + year);
+        app.Do("click addPersonManuallyScreen/monthsContainer/July");
+        app.Do("click addPersonManuallyScreen/daysContainer/15");
+        app.Step(20);
+        PickPlace(app, "addPersonManuallyScreen", "Ber", "Berlin, Germany");
+    }
+
+    [Fact]
+    public void OnboardingOnOneFormThenTheSecondPersonMeetsTheSubscriptionGate()
+    {
+        using (var app = new TestApp(2))
+        {
+            SignUp(app, NewEmail());
+            app.UntilScreen("AddPersonManuallyScreen");
+            Assert.Equal("Your data", app.Text("addPersonManuallyScreen/screenTitleLabel"));
+            FillPersonForm(app, "Ann", "Lee", "femaleToggle", "1991");
+            app.Do("call addPersonManuallyScreen AddPersonManuallyScreen.Save_Click");
+            app.UntilScreen("RegistrationV2MidScreen");
+            Assert.Equal("Berlin, Germany", SharedContent.Instance.UserProfile.PlaceName);
+
+            app.Do("call registrationV2MidScreen RegistrationV2MidScreen.Next_Click");
+            app.Until(() => app.Text("addPersonManuallyScreen/screenTitleLabel") == "Your partner's data", "the second person's form");
+            app.Step(30);
+            FillPersonForm(app, "Bob", "Stone", "maleToggle", "1989");
+            app.Do("call addPersonManuallyScreen AddPersonManuallyScreen.Save_Click");
+            app.Until(() => app.Shown("buySubscriptionScreen/subscriptionButton"), "the buy screen");
+            Assert.Equal("Then $39.99 per month", app.Text("buySubscriptionScreen/priceLabel"));
+
+            // The store refuses the purchase as unpaid: the screen stays, the form takes input again.
+            app.Do("click buySubscriptionScreen/subscriptionButton");
+            app.Until(() => app.Find("addPersonManuallyScreen/nextButton").GetComponent<UnityEngine.UI.Button>().interactable, "the refusal");
+            Assert.Equal("AddPersonManuallyScreen", app.Screen);
+            Assert.Empty(Assets.Scripts.Common.SharedContent.Instance.UsersMatchings);
+        }
+    }
 }

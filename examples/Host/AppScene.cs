@@ -9,6 +9,7 @@ using Assets.Scripts.Common.Services.ChatService;
 using Assets.Scripts.Common.Services.Facebook;
 using Assets.Scripts.Common.Services.IAP;
 using Assets.Scripts.Common.Services.Navigation;
+using Assets.Scripts.UI;
 using Assets.Scripts.UI.Base;
 using Assets.Scripts.UI.Utils;
 using UnityEngine;
@@ -45,6 +46,8 @@ public static class AppScene
             hideOnStart.SetValue(screen, true);
         }
         canvas.SetActive(true);
+        // The buy screen, not a navigated screen, starts hidden; it shows itself when needed.
+        UnityEngine.Object.FindObjectOfType<BuySubscriptionScreen>().Hide();
         return manager;
     }
 }
