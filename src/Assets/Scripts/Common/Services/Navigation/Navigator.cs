@@ -39,12 +39,13 @@ namespace Assets.Scripts.Common.Services.Navigation
         public void GoTo(NavigationArgs args)
         {
             var target = Find(args.ScreenType);
-            if (target == null || target == CurrentScreen)
+            if (target == null)
             {
                 return;
             }
 
-            if (CurrentScreen != null && currentInHistory)
+            // Going to the screen already shown enters it again, with no history entry.
+            if (CurrentScreen != null && currentInHistory && target != CurrentScreen)
             {
                 history.Push(new ScreenHistoryItem(CurrentScreen));
             }
@@ -92,7 +93,7 @@ namespace Assets.Scripts.Common.Services.Navigation
         {
             var previous = CurrentScreen;
             CurrentScreen = target;
-            if (previous != null)
+            if (previous != null && previous != target)
             {
                 previous.ChangeState(ScreenStates.Hidden, isReverse);
             }
