@@ -81,4 +81,115 @@ public class MatchTests
             app.Until(() => app.Find("matchingScreen/celebretiesBannerScroll").GetComponentsInChildren<CelebretiesBundle>().Length == 2, "the celebrity banners");
         }
     }
+
+    [Fact]
+    public void AMatchOpensItsSynastryAndCanBeRemoved()
+    {
+        using (var app = Dashboard())
+        {
+            MatchWith(app, "Carl", 1985);
+            MatchWith(app, "Dan", 1987);
+            OpenTab(app, 0);
+            app.Until(() => Rows().Length == 2, "the list");
+
+            Rows().First(r => r.UserName.Contains("carl")).GetComponent<Button>().OnPointerClick(null);
+            app.UntilScreen("MatchingWithPersonScreen");
+            app.Until(() => app.Shown("matchingWithPersonScreen/contentContainer") && app.Find("matchingWithPersonScreen/contentContainer").GetComponentsInChildren<MatchingAspect>().Length > 0, "the aspects");
+            Assert.True(app.Shown("matchingWithPersonScreen/natalMap"));
+
+            app.Do("call Services Navigator.GoBack");
+            app.UntilScreen("MatchingScreen");
+            var dan = Rows().First(r => r.UserName.Contains("dan"));
+            dan.GetComponent<TouchGesture>().onLeftSwipe.Invoke();
+            dan.GetComponentsInChildren<Button>().First(b => b.name == "removeButton").OnPointerClick(null);
+            Assert.Single(Rows());
+            app.Until(() => Api(app, HttpMethod.Get, "/api/v1/match/", MyToken())["count"].Value<int>() == 1, "the removal on the server");
+        }
+    }
+
+    [Fact]
+    public void AddingAPersonMeetsTheGateThenAPaidPurchaseMakesTheMatch()
+    {
+        using (var app = Dashboard())
+        {
+            app.Do("call matchingScreen MatchingScreen.Plus_Click");
+            app.UntilScreen("AddPersonManuallyScreen");
+            Assert.Equal("Add a person", app.Text("addPersonManuallyScreen/screenTitleLabel"));
+            EntryTests.FillPersonForm(app, "Eve", "Stone", "femaleToggle", "1992");
+            app.Do("call addPersonManuallyScreen AddPersonManuallyScreen.Save_Click");
+            app.Until(() => app.Shown("buySubscriptionScreen/subscriptionButton"), "the buy screen");
+            app.Do("click buySubscriptionScreen/subscriptionButton");
+            app.Until(() => !app.Shown("buySubscriptionScreen"), "the refusal");
+            Assert.Equal("AddPersonManuallyScreen", app.Screen);
+
+            // A test's own call pays the next purchase; the server then finds the subscription.
+            app.Do("call addPersonManuallyScreen AddPersonManuallyScreen.Save_Click");
+            app.Until(() => app.Shown("buySubscriptionScreen/subscriptionButton"), "the buy screen again");
+            StandInStore.PayNextPurchase();
+            app.Do("click buySubscriptionScreen/subscriptionButton");
+            app.UntilScreen("MatchingWithPersonScreen");
+            Assert.Equal(1, Api(app, HttpMethod.Get, "/api/v1/match/", MyToken())["count"].Value<int>());
+        }
+    }
+
+    [Fact]
+    public void MatchRequestsFromInvitesAreRejectedOrAccepted()
+    {
+        string inviterToken(string email)
+        {
+            Api(null, HttpMethod.Post, "/api/rest-auth/registration/", null, new FormUrlEncodedContent(new Dictionary<string, string>
+                { ["email"] = email, ["password1"] = "secret123", ["password2"] = "secret123" }));
+            return Api(null, HttpMethod.Post, "/api/auth/token/", null, new StringContent(
+                "{\"grant_type\":\"password\",\"username\":\"" + email + "\",\"password\":\"secret123\"}", System.Text.Encoding.UTF8, "application/json"))["access_token"].ToString();
+        }
+        void invite(string token, string name, string uuid)
+        {
+            Api(null, HttpMethod.Put, "/api/rest-auth/user/", token, new StringContent("{\"first_name\":\"" + name + "\",\"date_of_birth\":\"1991-02-03T10:00:00\",\"birth_latitude\":48.8,\"birth_longitude\":2.3,\"birth_utcoffset\":1}", System.Text.Encoding.UTF8, "application/json"));
+            Api(null, HttpMethod.Post, "/api/v1/match_request/new", token, new StringContent("{\"id\":\"" + uuid + "\"}", System.Text.Encoding.UTF8, "application/json"));
+        }
+
+        using (var app = Dashboard())
+        {
+            var uuid = SharedContent.Instance.UserProfile.InviteUrl.Split('/').Last();
+            invite(inviterToken(EntryTests.NewEmail()), "Fay", uuid);
+            invite(inviterToken(EntryTests.NewEmail()), "Gus", uuid);
+            app.Step(120);
+            app.Until(() => app.Shown("matchingScreen/matchingRequestsBaner"), "the requests banner");
+            Assert.Equal("2", app.Text("matchingRequestsBaner/requestsAmountLabel"));
+            app.Do("click matchingRequestsBaner/onClickHandler");
+            app.Until(() => UnityEngine.Object.FindObjectsOfType<RequestListItem>().Length == 2, "the popup rows");
+
+            var fay = UnityEngine.Object.FindObjectsOfType<RequestListItem>().First(r => r.RequestModel.Person.FirstName == "Fay");
+            fay.GetComponentsInChildren<Button>().First(b => b.name == "rejectButton").OnPointerClick(null);
+            app.Until(() => UnityEngine.Object.FindObjectsOfType<RequestListItem>().Length == 1, "the rejection");
+
+            var gus = UnityEngine.Object.FindObjectsOfType<RequestListItem>().Single();
+            gus.GetComponentsInChildren<Button>().First(b => b.name == "acceptButton").OnPointerClick(null);
+            app.Until(() => app.Shown("buySubscriptionScreen/subscriptionButton"), "the gate");
+            StandInStore.PayNextPurchase();
+            app.Do("click buySubscriptionScreen/subscriptionButton");
+            app.UntilScreen("MatchingWithPersonScreen");
+            Assert.Equal("Gus", SharedContent.Instance.UsersMatchings.Single().Friend.FirstName);
+        }
+    }
+
+    [Fact]
+    public void AnInviteLinkSendsAMatchRequestForItsUser()
+    {
+        string uuid, inviter;
+        using (var app = Dashboard())
+        {
+            uuid = SharedContent.Instance.UserProfile.InviteUrl.Split('/').Last();
+            inviter = MyToken();
+        }
+        using (var app = new TestApp(1))
+        {
+            // The app was opened from the inviter's link: the attribution arrives, as AppsFlyer's callback stores it.
+            PlayerPrefs.SetString("AF_OPEN_ATTRIBUTION_DATA_KEY", "{\"link\":\"https://app.example/invite?user_uuid=" + uuid + "&pid=invite\"}");
+            EntryTests.SignUp(app, EntryTests.NewEmail());
+            app.UntilScreen("UserNameScreen");
+            app.Until(() => !PlayerPrefs.HasKey("AF_OPEN_ATTRIBUTION_DATA_KEY"), "the request");
+        }
+        Assert.Equal(1, Api(null, HttpMethod.Get, "/api/v1/match_request/", inviter)["count"].Value<int>());
+    }
 }

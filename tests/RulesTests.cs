@@ -71,9 +71,9 @@ public class RulesTests
             navigator.GoTo(new NavigationArgs(typeof(UserNameScreen), true, false));
             Assert.Equal("userNameScreen", PlayerPrefs.GetString("LastScreen"));
 
-            // The screen shown with addToHistory false is skipped on the way back.
+            // The screen left by a request with addToHistory false is skipped on the way back.
             navigator.GoBack();
-            Assert.Equal("LoginScreen", app.Screen);
+            Assert.Equal("ResetPasswordScreen", app.Screen);
             navigator.GoBack();
             Assert.Equal("SignInScreen", app.Screen);
             Assert.True(navigator.IsHistoryEmpty);
@@ -82,7 +82,7 @@ public class RulesTests
 
             navigator.ClearHistory().AddToHistory(typeof(LoginScreen));
             Assert.False(navigator.IsHistoryEmpty);
-            Assert.Equal(new[] { typeof(LoginScreen), typeof(ResetPasswordScreen), typeof(UserNameScreen), typeof(LoginScreen), typeof(SignInScreen) }, shown);
+            Assert.Equal(new[] { typeof(LoginScreen), typeof(ResetPasswordScreen), typeof(UserNameScreen), typeof(ResetPasswordScreen), typeof(SignInScreen) }, shown);
 
             // A hidden screen goes inactive once its hide has played.
             app.Step(30);

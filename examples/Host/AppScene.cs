@@ -1,6 +1,7 @@
 // The start's scene root, built in code the way the scene file would build it: the services, the
 // inactive "services" object that ScreensManager switches on, then the canvas with ScreensManager,
 // whose screens start hidden (shouldHideOnStart) as in the scene.
+using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Common;
 using Assets.Scripts.Common.Services;
@@ -12,6 +13,7 @@ using Assets.Scripts.Common.Services.Navigation;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Base;
 using Assets.Scripts.UI.Utils;
+using Assets.Scripts.UI.Utils.Matching;
 using UnityEngine;
 
 public static class AppScene
@@ -35,6 +37,7 @@ public static class AppScene
 
         var canvas = new GameObject("Canvas");
         canvas.AddComponent<Canvas>();
+        canvas.AddComponent<UnityEngine.UI.CanvasScaler>();
         canvas.SetActive(false);
         canvas.AddComponent<ToastManager>();
         var screensManager = new GameObject("ScreensManager");
@@ -48,6 +51,27 @@ public static class AppScene
         canvas.SetActive(true);
         // The buy screen, not a navigated screen, starts hidden; it shows itself when needed.
         UnityEngine.Object.FindObjectOfType<BuySubscriptionScreen>().Hide();
+        // The match-requests banner holds three avatars.
+        var banner = canvas.GetComponentsInChildren<MatchingRequestsBaner>(true).Single();
+        typeof(MatchingRequestsBaner).GetField("avatars", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(banner,
+            Enumerable.Range(0, 3).Select(i => NewChild(banner.transform, "avatar" + i).AddComponent<UserAvatar>()).ToArray());
+        // Objects whose code shows or hides their parent sit in a section of their own.
+        Nest(canvas.GetComponentsInChildren<MatchingRequestsBaner>(true).Single(), "newRequestsAmountLabel", "newRequestsBadge");
+        Nest(canvas.GetComponentsInChildren<MatchingWithPersonScreen>(true).Single(), "subscribeButton", "subscribeSection");
         return manager;
+    }
+
+    private static void Nest(Component owner, string field, string section)
+    {
+        var child = ((Component)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner)).transform;
+        var holder = NewChild(child.parent, section).transform;
+        child.SetParent(holder, false);
+    }
+
+    private static GameObject NewChild(Transform parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent, false);
+        return child;
     }
 }

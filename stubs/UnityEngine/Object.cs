@@ -128,7 +128,12 @@ namespace UnityEngine
             components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)) ??
             (type.IsAbstract || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || destroyed ? null : AddComponent(type));
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        /// <summary>With none below, the scene is taken to have it on this object (see GetComponent).</summary>
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            var found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            return found != null ? found : GetComponent<T>();
+        }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -151,7 +156,8 @@ namespace UnityEngine
                 var c = t.gameObject.GetComponents<T>().FirstOrDefault();
                 if (c != null) return c;
             }
-            return default(T);
+            // No ancestor holds it: the scene is taken to have it on this object (see GetComponent).
+            return GetComponent<T>();
         }
 
         public void SendMessage(string methodName) => SendMessage(methodName, null);

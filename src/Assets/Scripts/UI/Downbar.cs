@@ -2,7 +2,6 @@ using Assets.Scripts.Common.Messages;
 using Assets.Scripts.UI.Base;
 using Assets.Scripts.UI.Utils.Enums;
 using UniRx;
-using UnityEngine;
 using UnityEngine.UI;
 
 namespace Assets.Scripts.UI
@@ -12,10 +11,9 @@ namespace Assets.Scripts.UI
     /// </summary>
     public class Downbar : BaseScreen
     {
-        [SerializeField] private Toggle[] tabs;
-
         public void OnTab_Click(int index)
         {
+            var tabs = GetComponentsInChildren<Toggle>(true);
             for (var i = 0; i < tabs.Length; i++)
             {
                 tabs[i].isOn = i == index;

@@ -12,8 +12,8 @@ namespace Assets.Scripts.Common.Services.Navigation
 {
     /// <summary>
     /// Shows one screen at a time. Screens announce themselves with RegisterScreenMessage; GoTo shows
-    /// the target and hides the current one, and the current one goes on the back stack unless the
-    /// request says otherwise.
+    /// the target and hides the current one, which goes on the back stack unless the request says
+    /// otherwise.
     /// </summary>
     public class Navigator : MonoBehaviour
     {
@@ -21,7 +21,6 @@ namespace Assets.Scripts.Common.Services.Navigation
 
         private readonly Dictionary<Type, BaseScreen> screens = new Dictionary<Type, BaseScreen>();
         private readonly Stack<ScreenHistoryItem> history = new Stack<ScreenHistoryItem>();
-        private bool currentInHistory;
 
         public BaseScreen CurrentScreen { get; private set; }
         public bool IsHistoryEmpty => history.Count == 0;
@@ -44,13 +43,13 @@ namespace Assets.Scripts.Common.Services.Navigation
                 return;
             }
 
-            // Going to the screen already shown enters it again, with no history entry.
-            if (CurrentScreen != null && currentInHistory && target != CurrentScreen)
+            // The screen left goes on the back stack unless the request says otherwise; going to
+            // the screen already shown enters it again, with no history entry.
+            if (CurrentScreen != null && args.AddToHistory && target != CurrentScreen)
             {
                 history.Push(new ScreenHistoryItem(CurrentScreen));
             }
             Show(target, args.IsReverse);
-            currentInHistory = args.AddToHistory;
         }
 
         /// <summary>
@@ -63,9 +62,7 @@ namespace Assets.Scripts.Common.Services.Navigation
                 return;
             }
 
-            var previous = history.Pop().Screen;
-            Show(previous, true);
-            currentInHistory = true;
+            Show(history.Pop().Screen, true);
         }
 
         public Navigator ClearHistory()
