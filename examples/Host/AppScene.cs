@@ -58,7 +58,22 @@ public static class AppScene
         // Objects whose code shows or hides their parent sit in a section of their own.
         Nest(canvas.GetComponentsInChildren<MatchingRequestsBaner>(true).Single(), "newRequestsAmountLabel", "newRequestsBadge");
         Nest(canvas.GetComponentsInChildren<MatchingWithPersonScreen>(true).Single(), "subscribeButton", "subscribeSection");
+        // The horoscope screen's sign toggles (named by sign) and period toggles (day, week, month).
+        var horoscope = canvas.GetComponentsInChildren<HoroscopeDetailsScreen>(true).Single();
+        AddToggles(horoscope, "signsGroup", SharedContent.Instance.Signs.Select(x => x.SignName), horoscope.OnSign_Click);
+        AddToggles(horoscope, "periodsGroup", new[] { "day", "week", "month" }, horoscope.OnPeriod_Click);
         return manager;
+    }
+
+    private static void AddToggles(Component owner, string groupField, System.Collections.Generic.IEnumerable<string> names, System.Action onPicked)
+    {
+        var group = (UnityEngine.UI.ToggleGroup)owner.GetType().GetField(groupField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        foreach (var name in names)
+        {
+            var toggle = NewChild(group.transform, name).AddComponent<UnityEngine.UI.Toggle>();
+            toggle.group = group;
+            toggle.onValueChanged.AddListener(isOn => { if (isOn) onPicked(); });
+        }
     }
 
     private static void Nest(Component owner, string field, string section)

@@ -224,12 +224,11 @@ namespace Assets.Scripts.UI
                 }
 
                 var pred = predictions.First();
-                // Predictions are deduplicated by ShareUrl. If one is already cached, the callback
-                // returns without calling ShowPrediction, so isFetching and the raycast block stay
-                // set.
+                // Predictions are deduplicated by ShareUrl: one already cached is shown as it is.
                 var cached = cachedPredictions.FirstOrDefault(x => x.ShareUrl.Equals(pred.ShareUrl));
                 if (cached != null)
                 {
+                    ShowPrediction(cached);
                     return;
                 }
 
