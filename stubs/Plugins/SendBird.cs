@@ -151,6 +151,15 @@ namespace SendBird
             SendBirdClient.Notify(c, h => h.OnTypingStatusUpdated?.Invoke(new GroupChannel(c)));
         }
 
+        /// <summary>Another user sets their nickname and picture, as their app does on connecting.</summary>
+        public static void UpdateUserInfoAs(string userId, string nickname, string profileUrl)
+        {
+            var user = UserOf(userId);
+            user.Nickname = nickname;
+            user.ProfileUrl = profileUrl;
+            user.LastSeenAt = Now();
+        }
+
         /// <summary>The urls of the channels a user is a member of.</summary>
         public static IEnumerable<string> ChannelsOf(string userId) => Channels.Where(c => c.Members.Contains(userId)).Select(c => c.Url);
     }

@@ -159,7 +159,8 @@ namespace UnityEngine
 
         private static Object MakeValue(Component owner, Type type, string fieldName)
         {
-            var prefab = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            // A prefab is a field named so, or a list row ("...Item") that the code copies.
+            var prefab = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || fieldName.EndsWith("Item");
             if (type == typeof(GameObject))
             {
                 var existing = prefab ? null : objects.FirstOrDefault(g => !g.destroyed && g.inScene && g.transform.parent == null && g.name == fieldName);

@@ -1,0 +1,143 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Assets.Scripts.Common;
+using Assets.Scripts.UI;
+using Assets.Scripts.UI.Chat;
+using Assets.Scripts.UI.Utils;
+using Assets.Scripts.UI.Utils.Matching;
+using SendBird;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Find friends, the subscription gate, chat from a match, the chat list.</summary>
+public class ChatTests
+{
+    /// <summary>Another user of the app, made through the backend as that user's app would.</summary>
+    public static (long Id, string Token) Person(string name, int gender, int year, double lat, double lon)
+    {
+        var email = EntryTests.NewEmail();
+        MatchTests.Api(null, HttpMethod.Post, "/api/rest-auth/registration/", null, new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+            { ["email"] = email, ["password1"] = "secret123", ["password2"] = "secret123" }));
+        var token = MatchTests.Api(null, HttpMethod.Post, "/api/auth/token/", null, new StringContent(
+            "{\"grant_type\":\"password\",\"username\":\"" + email + "\",\"password\":\"secret123\"}", Encoding.UTF8, "application/json"))["access_token"].ToString();
+        var profile = MatchTests.Api(null, HttpMethod.Put, "/api/rest-auth/user/", token, new StringContent(FormattableString.Invariant(
+            $"{{\"first_name\":\"{name}\",\"gender\":{gender},\"date_of_birth\":\"{year}-06-01T09:00:00\",\"birth_latitude\":{lat},\"birth_longitude\":{lon},\"birth_utcoffset\":1,\"is_chat_member\":true}}"),
+            Encoding.UTF8, "application/json"));
+        return ((long)profile["id"], token);
+    }
+
+    private static FindFriendsListItem[] Found(TestApp app) => app.Find("findFriendsScreen").GetComponentsInChildren<FindFriendsListItem>();
+
+    /// <summary>From the dashboard to a found person's report, paying to reveal it.</summary>
+    public static void OpenFoundPersonPaying(TestApp app, string name)
+    {
+        app.Do("call matchingScreen MatchingScreen.InviteFriends_Click");
+        app.UntilScreen("FindFriendsScreen");
+        app.Until(() => Found(app).Any(f => f.GetComponentsInChildren<Text>().Any(t => t.text.StartsWith(name))), name);
+        Found(app).First(f => f.GetComponentsInChildren<Text>().Any(t => t.text.StartsWith(name))).GetComponentsInChildren<Button>().Single().OnPointerClick(null);
+        app.UntilScreen("MatchingWithPersonScreen");
+        app.Do("click matchingWithPersonScreen/subscribeButton");
+        app.Until(() => app.Shown("buySubscriptionScreen/subscriptionButton"), "the buy screen");
+        StandInStore.PayNextPurchase();
+        app.Do("click buySubscriptionScreen/subscriptionButton");
+        app.Until(() => app.Shown("matchingWithPersonScreen/natalMap"), "the revealed report");
+    }
+
+    [Fact]
+    public void FindFriendsFiltersPeopleAndGatesTheirReports()
+    {
+        var suffix = DateTime.UtcNow.Ticks.ToString().Substring(10);
+        Person("Hal" + suffix, 1, 2000, 48.8, 2.3);
+        Person("Ivy" + suffix, 2, 2000, 48.8, 2.3);
+        Person("Jon" + suffix, 1, 1970, 48.8, 2.3);
+        Person("Kim" + suffix, 1, 2000, 52.5, 13.4);
+        using (var app = MatchTests.Dashboard())
+        {
+            app.Do("call matchingScreen MatchingScreen.InviteFriends_Click");
+            app.UntilScreen("FindFriendsScreen");
+            bool Listed(string name) => Found(app).Any(f => f.GetComponentsInChildren<Text>().Any(t => t.text.StartsWith(name + suffix)));
+            app.Until(() => Listed("Hal"), "the men aged 22-30 in France");
+            Assert.False(Listed("Ivy") || Listed("Jon") || Listed("Kim"));
+
+            app.Find("findFriendsScreen/gendersDropdown").GetComponent<Dropdown>().options.AddRange(new[] { new Dropdown.OptionData("Male"), new Dropdown.OptionData("Female") });
+            app.Find("findFriendsScreen/gendersDropdown").GetComponent<Dropdown>().value = 1;
+            app.Until(() => Listed("Ivy") && !Listed("Hal"), "the women");
+
+            app.Find("findFriendsScreen/gendersDropdown").GetComponent<Dropdown>().value = 0;
+            app.Until(() => Listed("Hal"), "the men again");
+            var countries = app.Find("findFriendsScreen/countriesDropdown").GetComponent<Dropdown>();
+            countries.value = countries.options.FindIndex(o => o.text == "Germany");
+            app.Until(() => Listed("Kim") && !Listed("Hal"), "the men in Germany");
+
+            // Without a subscription the report opens with its opponent hidden; the buy screen is
+            // behind its subscribe button, and the store refuses the purchase.
+            Found(app).First().GetComponentsInChildren<Button>().Single().OnPointerClick(null);
+            app.UntilScreen("MatchingWithPersonScreen");
+            Assert.True(app.Shown("matchingWithPersonScreen/subscribeSection/subscribeButton"));
+            Assert.False(app.Shown("matchingWithPersonScreen/natalMap"));
+            app.Do("click matchingWithPersonScreen/subscribeButton");
+            app.Until(() => app.Shown("buySubscriptionScreen/subscriptionButton"), "the buy screen");
+            app.Do("click buySubscriptionScreen/subscriptionButton");
+            app.Until(() => !app.Shown("buySubscriptionScreen"), "the refusal");
+            Assert.False(app.Shown("matchingWithPersonScreen/natalMap"));
+        }
+    }
+
+    [Fact]
+    public void AChatStartsFromAMatchAndCarriesMessagesBothWays()
+    {
+        var friend = Person("Lou" + DateTime.UtcNow.Ticks.ToString().Substring(10), 1, 2001, 48.8, 2.3);
+        using (var app = MatchTests.Dashboard())
+        {
+            ChatServer.UpdateUserInfoAs(friend.Id.ToString(), "Lou", "");
+            OpenFoundPersonPaying(app, "Lou");
+            app.Do("click matchingWithPersonScreen/startChatButton");
+            app.UntilScreen("ChannelScreen");
+            var channel = ChatServer.ChannelsOf(friend.Id.ToString()).Single();
+
+            app.Do("type channelScreen/messageInputField Hello there");
+            app.Step(2);
+            app.Do("click channelScreen/sendButton");
+            app.Until(() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>().Length == 1, "my message");
+            Assert.Equal("", app.Input("channelScreen/messageInputField"));
+
+            ChatServer.SetTypingAs(friend.Id.ToString(), channel, true);
+            app.Until(() => app.Shown("channelScreen/typingStatusLabel"), "the typing state");
+            ChatServer.SendAs(friend.Id.ToString(), channel, "Hi! How are you?");
+            app.Until(() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>().Length == 2, "the reply");
+
+            Environment.SetEnvironmentVariable("GALLERY_IMAGE", StandInImage());
+            app.Do("click channelScreen/galleryButton");
+            app.Until(() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatImageMessage>().Length == 1, "the image");
+
+            // A recent message of mine can be deleted after a long press.
+            var mine = app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>().First();
+            mine.onLongPress.Invoke();
+            mine.GetComponentsInChildren<Button>().First(b => b.name == "removeButton").OnPointerClick(null);
+            app.Until(() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>().Length == 1, "the deletion");
+
+            // The chat list shows the channel with its last message; hiding it drops it from the list.
+            MatchTests.OpenTab(app, 2);
+            app.UntilScreen("ChatScreen");
+            app.Until(() => app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Length == 1, "the channel row");
+            app.Step(30);
+            ChatServer.SendAs(friend.Id.ToString(), channel, "Are you there?");
+            app.Until(() => app.Find("chatScreen/channelsContainer").GetComponentsInChildren<Text>().Any(t => t.text == "1"), "the unread count");
+            var row = app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Single();
+            row.GetComponent<TouchGesture>().onLeftSwipe.Invoke();
+            row.GetComponentsInChildren<Button>().First(b => b.name == "removeChatButton").OnPointerClick(null);
+            app.Until(() => app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Length == 0, "the hidden channel");
+        }
+    }
+
+    public static string StandInImage()
+    {
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "stand-in-photo.png");
+        System.IO.File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg=="));
+        return path;
+    }
+}
