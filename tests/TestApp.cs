@@ -77,9 +77,10 @@ public sealed class TestApp : IDisposable
 
     public void UntilScreen(string screen) => Until(() => Screen == screen, screen);
 
-    /// <summary>A user's action, in the start's command language (see UiDriver).</summary>
+    /// <summary>A user's action, in the start's command language (see UiDriver), a frame after the last.</summary>
     public void Do(string command)
     {
+        Step();
         driver.Run(command);
         Step();
     }

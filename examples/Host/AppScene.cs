@@ -49,8 +49,12 @@ public static class AppScene
             hideOnStart.SetValue(screen, true);
         }
         canvas.SetActive(true);
-        // The buy screen, not a navigated screen, starts hidden; it shows itself when needed.
-        UnityEngine.Object.FindObjectOfType<BuySubscriptionScreen>().Hide();
+        // The buy screen, not a navigated screen, starts hidden; it shows itself when needed. So do
+        // the confirmation popups.
+        var buyScreen = UnityEngine.Object.FindObjectOfType<BuySubscriptionScreen>();
+        buyScreen.Hide();
+        Field<GameObject>(buyScreen, "popup").SetActive(false);
+        Field<GameObject>(canvas.GetComponentsInChildren<SettingsScreen>(true).Single(), "confirmationPopup").SetActive(false);
         // The match-requests banner holds three avatars.
         var banner = canvas.GetComponentsInChildren<MatchingRequestsBaner>(true).Single();
         typeof(MatchingRequestsBaner).GetField("avatars", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(banner,
@@ -67,7 +71,7 @@ public static class AppScene
 
     private static void AddToggles(Component owner, string groupField, System.Collections.Generic.IEnumerable<string> names, System.Action onPicked)
     {
-        var group = (UnityEngine.UI.ToggleGroup)owner.GetType().GetField(groupField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        var group = Field<UnityEngine.UI.ToggleGroup>(owner, groupField);
         foreach (var name in names)
         {
             var toggle = NewChild(group.transform, name).AddComponent<UnityEngine.UI.Toggle>();
@@ -76,9 +80,12 @@ public static class AppScene
         }
     }
 
+    private static T Field<T>(Component owner, string field) =>
+        (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
     private static void Nest(Component owner, string field, string section)
     {
-        var child = ((Component)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner)).transform;
+        var child = Field<Component>(owner, field).transform;
         var holder = NewChild(child.parent, section).transform;
         child.SetParent(holder, false);
     }

@@ -1,4 +1,6 @@
+using Assets.Scripts.Common.Messages;
 using Assets.Scripts.Common.Services.API.Models.PushNotifications;
+using Assets.Scripts.UI.Utils.Enums;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,8 +8,9 @@ using UnityEngine.UI;
 namespace Assets.Scripts.UI.Utils
 {
     /// <summary>
-    /// A banner for a push that arrived while the app was open. A tap on an Astro push hands it on,
-    /// as opening the push would; the banner removes itself after a few seconds.
+    /// A banner for a push that arrived while the app was open. A tap on an Astro push opens it as
+    /// opening the push would, a tap on a chat push opens the chat list; the banner removes itself
+    /// after a few seconds.
     /// </summary>
     public class InAppNotification : MonoBehaviour
     {
@@ -22,7 +25,9 @@ namespace Assets.Scripts.UI.Utils
             messageLabel.text = payload.Message;
             button.onClick.AddListener(() =>
             {
+                // Stored as an opened push, which the Matching tab then opens.
                 MessageBroker.Default.Publish(payload);
+                MessageBroker.Default.Publish(new DownbarTabClickedMessage(DownbarTabs.Matching));
                 Destroy(gameObject);
             });
             Destroy(gameObject, lifetime);
@@ -32,7 +37,11 @@ namespace Assets.Scripts.UI.Utils
         {
             titleLabel.text = payload.Sender != null ? payload.Sender.Name : string.Empty;
             messageLabel.text = payload.Message;
-            button.onClick.AddListener(() => Destroy(gameObject));
+            button.onClick.AddListener(() =>
+            {
+                MessageBroker.Default.Publish(new DownbarTabClickedMessage(DownbarTabs.Chat));
+                Destroy(gameObject);
+            });
             Destroy(gameObject, lifetime);
         }
     }

@@ -90,13 +90,14 @@ namespace Assets.Scripts.Common.Services.Navigation
         {
             var previous = CurrentScreen;
             CurrentScreen = target;
+            // Written before the screen shows, so a screen may clear it (the sign-up screen does).
+            PlayerPrefs.SetString(AppStrings.LAST_SCREEN_KEY, target.name);
             if (previous != null && previous != target)
             {
                 previous.ChangeState(ScreenStates.Hidden, isReverse);
             }
             target.ChangeState(ScreenStates.Visible, isReverse);
 
-            PlayerPrefs.SetString(AppStrings.LAST_SCREEN_KEY, target.name);
             MessageBroker.Default.Publish(new CurrentScreenMessage(target.GetType()));
             // OnNavigationComplete is protected, so it is reached by name.
             target.SendMessage("OnNavigationComplete");
