@@ -140,4 +140,38 @@ public class ChatTests
         System.IO.File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg=="));
         return path;
     }
+
+    [Fact]
+    public void AConversationFromTheListPagesBackAndShowsWhenItWasRead()
+    {
+        var friend = Person("Mia" + DateTime.UtcNow.Ticks.ToString().Substring(10), 1, 2002, 48.8, 2.3);
+        using (var app = MatchTests.Dashboard())
+        {
+            ChatServer.UpdateUserInfoAs(friend.Id.ToString(), "Mia", "");
+            OpenFoundPersonPaying(app, "Mia");
+            app.Do("click matchingWithPersonScreen/startChatButton");
+            app.UntilScreen("ChannelScreen");
+            var channel = ChatServer.ChannelsOf(friend.Id.ToString()).Single();
+            for (var i = 1; i <= 15; i++) ChatServer.SendAs(friend.Id.ToString(), channel, "message " + i);
+
+            MatchTests.OpenTab(app, 2);
+            app.Until(() => app.Shown("chatScreen/channelsContainer") && app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Length == 1, "the channel row");
+            app.Do("click chatScreen/channelsContainer/channelsListItem(Clone)/clickHandler");
+            app.UntilScreen("ChannelScreen");
+            ChatTextMessage[] Messages() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>();
+            app.Until(() => Messages().Length == 10, "the newest page");
+            var scroll = app.Find("channelScreen/messagesScroll").GetComponent<CustomScrollRect>();
+            scroll.verticalNormalizedPosition = 1.05f;
+            scroll.OnEndDrag(null);
+            app.Until(() => Messages().Length == 15, "the older page");
+
+            app.Do("type channelScreen/messageInputField Read this?");
+            app.Do("click channelScreen/sendButton");
+            app.Until(() => Messages().Length == 16, "my message");
+            MatchTests.OpenTab(app, 2);
+            app.Until(() => app.Shown("chatScreen/channelsContainer/channelsListItem(Clone)/receivedMarker"), "the sent state");
+            ChatServer.MarkReadAs(friend.Id.ToString(), channel);
+            app.Until(() => app.Shown("chatScreen/channelsContainer/channelsListItem(Clone)/readMarker"), "the read state");
+        }
+    }
 }

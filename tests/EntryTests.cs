@@ -167,7 +167,11 @@ public class EntryTests
     {
         using (var app = new TestApp(1))
         {
+            var downbar = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.Downbar>();
+            Assert.NotEqual(Assets.Scripts.UI.Utils.Enums.ScreenStates.Visible, downbar.CurrentState);
             OnboardStepByStep(app, NewEmail());
+            // The down bar follows the screens: hidden during onboarding, shown on the dashboard.
+            Assert.Equal(Assets.Scripts.UI.Utils.Enums.ScreenStates.Visible, downbar.CurrentState);
             var profile = SharedContent.Instance.UserProfile;
             Assert.Equal("Paris, France", profile.PlaceName);
             Assert.Equal(new DateTime(1990, 5, 4, 12, 0, 0), profile.DateOfBirth);

@@ -52,12 +52,20 @@ public class ProfileTests
             app.UntilScreen("EditUserProfileScreen");
             app.Until(() => app.Input("editUserProfileScreen/placeInputField") == "Paris, France", "the stored place");
             app.Do("type editUserProfileScreen/firstNameInput Anna");
+            app.Do("toggle editUserProfileScreen/maleToggle");
+            EntryTests.PickPlace(app, "editUserProfileScreen", "Tok", "Tokyo, Japan");
+            System.Environment.SetEnvironmentVariable("GALLERY_IMAGE", ChatTests.StandInImage());
+            app.Do("click editUserProfileScreen/openGalleryButton");
             app.Step(5);
             app.Do("call editUserProfileScreen EditUserProfileScreen.Save_Click");
             app.UntilScreen("UserProfileScreen");
             Assert.Equal("Anna", SharedContent.Instance.UserProfile.FirstName);
+            app.Until(() => SharedContent.Instance.UserProfile.AvatarUrl != null, "the uploaded avatar");
             var stored = MatchTests.Api(app, System.Net.Http.HttpMethod.Get, "/api/rest-auth/user/", MatchTests.MyToken());
             Assert.Equal("Anna", stored["first_name"].ToString());
+            Assert.Equal(1, (int)stored["gender"]);
+            Assert.Equal("Tokyo, Japan", stored["birth_place_name"].ToString());
+            Assert.Equal(9.0, (double)stored["birth_utcoffset"]);
         }
     }
 
