@@ -116,7 +116,8 @@ public class ChatTests
 
             // A recent message of mine can be deleted after a long press.
             var mine = app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>().First();
-            mine.onLongPress.Invoke();
+            UiDriver.Press(mine.gameObject, 0.6f);
+            app.Step(15);
             mine.GetComponentsInChildren<Button>().First(b => b.name == "removeButton").OnPointerClick(null);
             app.Until(() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>().Length == 1, "the deletion");
 
@@ -128,7 +129,7 @@ public class ChatTests
             ChatServer.SendAs(friend.Id.ToString(), channel, "Are you there?");
             app.Until(() => app.Find("chatScreen/channelsContainer").GetComponentsInChildren<Text>().Any(t => t.text == "1"), "the unread count");
             var row = app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Single();
-            row.GetComponent<TouchGesture>().onLeftSwipe.Invoke();
+            UiDriver.Swipe(row.gameObject, true);
             row.GetComponentsInChildren<Button>().First(b => b.name == "removeChatButton").OnPointerClick(null);
             app.Until(() => app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Length == 0, "the hidden channel");
         }

@@ -100,7 +100,7 @@ public class MatchTests
             app.Do("call Services Navigator.GoBack");
             app.UntilScreen("MatchingScreen");
             var dan = Rows().First(r => r.UserName.Contains("dan"));
-            dan.GetComponent<TouchGesture>().onLeftSwipe.Invoke();
+            UiDriver.Swipe(dan.gameObject, true);
             dan.GetComponentsInChildren<Button>().First(b => b.name == "removeButton").OnPointerClick(null);
             Assert.Single(Rows());
             app.Until(() => Api(app, HttpMethod.Get, "/api/v1/match/", MyToken())["count"].Value<int>() == 1, "the removal on the server");

@@ -1,6 +1,7 @@
-// Drives the UI from standard input, as a user's taps and typing would: it names objects by their
-// path in the scene, and calls only what a tap or an edit calls (a button's onClick, a toggle's isOn,
-// an input field's text), or a method that a button in the scene file is wired to.
+// Drives the UI from standard input, as a user's taps, drags and typing would: it names objects by
+// their path in the scene, and calls only what a tap, swipe, press or edit calls (a button's click, a
+// toggle's isOn, an input field's text, the drag and pointer handlers), or a method that a button in
+// the scene file is wired to.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -10,6 +11,7 @@ using Assets.Scripts.Common.Messages;
 using Assets.Scripts.Common.Services.Navigation;
 using UniRx;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class UiDriver
@@ -63,7 +65,7 @@ public class UiDriver
         switch (words[0])
         {
             case "help":
-                Console.WriteLine("screen | show <path> | click <path> | type <path> <text> | toggle <path> | call <path> <Component.Method> [argument] | quit");
+                Console.WriteLine("screen | show <path> | click <path> | type <path> <text> | toggle <path> | swipe <path> left|right | press <path> <seconds> | call <path> <Component.Method> [argument] | quit");
                 break;
             case "screen":
                 Console.WriteLine("[screen] " + Navigator.Instance.CurrentScreen?.GetType().Name);
@@ -81,6 +83,12 @@ public class UiDriver
                 var toggle = Find(words[1]).GetComponent<Toggle>();
                 toggle.isOn = !toggle.isOn;
                 break;
+            case "swipe":
+                Swipe(Find(words[1]), words[2] == "left");
+                break;
+            case "press":
+                Press(Find(words[1]), float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
+                break;
             case "call":
                 var call = words[2].Split(new[] { ' ' }, 2);
                 var target = call[0].Split('.');
@@ -97,6 +105,27 @@ public class UiDriver
                 Console.WriteLine("[driver] unknown command; try help");
                 break;
         }
+    }
+
+    /// <summary>A horizontal drag of 200 points across the object.</summary>
+    public static void Swipe(GameObject target, bool left)
+    {
+        var distance = left ? -200 : 200;
+        var drag = new PointerEventData(EventSystem.current) { delta = new Vector2(distance / 10f, 0), position = new Vector2(distance, 0) };
+        foreach (var h in target.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(drag);
+        foreach (var h in target.GetComponents<IDragHandler>()) h.OnDrag(drag);
+        foreach (var h in target.GetComponents<IEndDragHandler>()) h.OnEndDrag(drag);
+    }
+
+    /// <summary>A press on the object, released after the given seconds of game time.</summary>
+    public static void Press(GameObject target, float seconds)
+    {
+        var press = new PointerEventData(EventSystem.current);
+        foreach (var h in target.GetComponents<IPointerDownHandler>()) h.OnPointerDown(press);
+        EngineLoop.Schedule(seconds, () =>
+        {
+            foreach (var h in target.GetComponents<IPointerUpHandler>()) h.OnPointerUp(press);
+        });
     }
 
     private static void Show(Transform t, string indent)
