@@ -13,6 +13,15 @@ public class EntryTests
     private static int count;
     public static string NewEmail() => "user" + DateTime.UtcNow.Ticks + "-" + ++count + "@example.com";
 
+    /// <summary>An account signed up earlier (through the backend, as another run of the app would).</summary>
+    private static string Registered()
+    {
+        var email = NewEmail();
+        MatchTests.Api(null, System.Net.Http.HttpMethod.Post, "/api/rest-auth/registration/", null, new System.Net.Http.FormUrlEncodedContent(
+            new System.Collections.Generic.Dictionary<string, string> { ["email"] = email, ["password1"] = "secret123", ["password2"] = "secret123" }));
+        return email;
+    }
+
     public static void SignUp(TestApp app, string email, string password = "secret123")
     {
         app.Do("type signInScreen/emailInput " + email);
@@ -102,12 +111,7 @@ public class EntryTests
     [Fact]
     public void LogInShowsTheServersErrorThenLogsIn()
     {
-        var email = NewEmail();
-        using (var app = new TestApp(1))
-        {
-            SignUp(app, email);
-            app.UntilScreen("UserNameScreen");
-        }
+        var email = Registered();
         using (var app = new TestApp(1))
         {
             app.Do("call signInScreen SignInScreen.GoToLogIn_Click");
@@ -138,12 +142,7 @@ public class EntryTests
     [Fact]
     public void ResetPasswordAnswersKnownAndUnknownEmails()
     {
-        var email = NewEmail();
-        using (var app = new TestApp(1))
-        {
-            SignUp(app, email);
-            app.UntilScreen("UserNameScreen");
-        }
+        var email = Registered();
         using (var app = new TestApp(1))
         {
             app.Do("call signInScreen SignInScreen.GoToLogIn_Click");
