@@ -29,13 +29,12 @@ public class UiDriver
         }) { IsBackground = true }.Start();
     }
 
+    /// <summary>Takes one action a frame, as a person would.</summary>
     public void Poll()
     {
-        while (lines.TryDequeue(out var line))
-        {
-            try { Run(line.Trim()); }
-            catch (Exception e) { Console.WriteLine("[driver] " + e.Message); }
-        }
+        if (!lines.TryDequeue(out var line)) return;
+        try { Run(line.Trim()); }
+        catch (Exception e) { Console.WriteLine("[driver] " + (e.InnerException ?? e).Message); }
     }
 
     public static GameObject Find(string path)
