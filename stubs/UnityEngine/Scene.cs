@@ -221,8 +221,8 @@ namespace UnityEngine
 
         private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name, false, source.activeSelf);
-            if (source != null) copy.SetActiveSilently(false);
+            // Built inactive and outside the scene, so nothing wakes before the copy is complete.
+            var copy = new GameObject(source.name, false, false);
             map[source] = copy;
             map[source.transform] = copy.transform;
             foreach (var c in source.components.Skip(1))

@@ -238,11 +238,11 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
+        /// <summary>The file at the path under the Resources folder, whatever its extension.</summary>
         public static Object Load(string path, Type type)
         {
-            var file = Directory.Exists(Path.GetDirectoryName(Path.Combine(Root, path)) ?? Root)
-                ? Directory.GetFiles(Path.GetDirectoryName(Path.Combine(Root, path)) ?? Root, Path.GetFileName(path) + ".*").FirstOrDefault()
-                : null;
+            var folder = Path.GetDirectoryName(Path.Combine(Root, path));
+            var file = Directory.Exists(folder) ? Directory.GetFiles(folder, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
             if (file == null) return null;
             if (type == typeof(TextAsset) || type == typeof(Object))
                 return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
