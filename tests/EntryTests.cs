@@ -216,6 +216,16 @@ public class EntryTests
             app.Until(() => app.Find("addPersonManuallyScreen/nextButton").GetComponent<UnityEngine.UI.Button>().interactable, "the refusal");
             Assert.Equal("AddPersonManuallyScreen", app.Screen);
             Assert.Empty(Assets.Scripts.Common.SharedContent.Instance.UsersMatchings);
+
+            // Paid (a test's own call), the couple's chart is built, then the first match shows.
+            app.Do("call addPersonManuallyScreen AddPersonManuallyScreen.Save_Click");
+            app.Until(() => app.Shown("buySubscriptionScreen/subscriptionButton"), "the buy screen again");
+            UnityEngine.Purchasing.StandInStore.PayNextPurchase();
+            app.Do("click buySubscriptionScreen/subscriptionButton");
+            app.UntilScreen("BuildingSynastryDemoScreen");
+            app.UntilScreen("MatchingWithPersonScreen");
+            app.Do("call Services Navigator.GoBack");
+            app.UntilScreen("MatchingScreen");
         }
     }
 }
