@@ -175,4 +175,25 @@ public class ChatTests
             app.Until(() => app.Shown("chatScreen/channelsContainer/channelsListItem(Clone)/readMarker"), "the read state");
         }
     }
+
+    [Fact]
+    public void FindFriendsLoadsMoreWhenPulledPastTheEnd()
+    {
+        for (var i = 0; i < 103; i++) Person("Tokyoite", 1, 2000, 35.6, 139.6);
+        using (var app = MatchTests.Dashboard())
+        {
+            app.Do("call matchingScreen MatchingScreen.InviteFriends_Click");
+            app.UntilScreen("FindFriendsScreen");
+            var countries = app.Find("findFriendsScreen/countriesDropdown").GetComponent<Dropdown>();
+            app.Until(() => countries.options.Any(o => o.text == "Japan") && !app.Shown("findFriendsScreen/spinner"), "the countries and the first list");
+            countries.value = countries.options.FindIndex(o => o.text == "Japan");
+            app.Until(() => Found(app).Length == 100, "the first page");
+
+            var scroll = app.Find("findFriendsScreen/findFriendsScroll");
+            scroll.GetComponent<ScrollRect>().verticalNormalizedPosition = -0.05f;
+            foreach (var handler in scroll.GetComponents<UnityEngine.EventSystems.IEndDragHandler>()) handler.OnEndDrag(null);
+            app.Until(() => Found(app).Length >= 103, "the next page");
+            Assert.Equal("101", Found(app)[100].GetComponentsInChildren<Text>().First().text);
+        }
+    }
 }

@@ -172,9 +172,8 @@ namespace Assets.Scripts.UI
                         for (var i = 0; i < persons.Count; i++)
                         {
                             var instance = Instantiate(findFriendsListItemPrefab, findFriendsScroll.content);
-                            // Numbering restarts at 1 for every page, not continuing from
-                            // loadedPersonsCount.
-                            instance.Init(i+1, persons[i], ShowMatchingWithPersonScreen);
+                            // Numbering continues from the rows already loaded.
+                            instance.Init(loadedPersonsCount + i + 1, persons[i], ShowMatchingWithPersonScreen);
                         }
 
                         spinner.SetActive(false);

@@ -1,31 +1,29 @@
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Assets.Scripts.UI.Utils
 {
     /// <summary>
-    /// On a CustomScrollRect: a drag that ends pulled past the bottom asks for more once, until the
+    /// On a scroll view: a drag that ends pulled past the bottom asks for more once, until the
     /// refresh completes.
     /// </summary>
-    [RequireComponent(typeof(CustomScrollRect))]
-    public class PullToRefresh : MonoBehaviour
+    [RequireComponent(typeof(ScrollRect))]
+    public class PullToRefresh : MonoBehaviour, IEndDragHandler
     {
         public Action OnPulledUp { get; set; }
 
         private bool isRefreshing;
 
-        private void Awake()
+        public void OnEndDrag(PointerEventData eventData)
         {
-            var scroll = GetComponent<CustomScrollRect>();
-            scroll.OnDragEndHandler += () =>
+            if (isRefreshing || GetComponent<ScrollRect>().verticalNormalizedPosition >= -0.01f)
             {
-                if (isRefreshing || scroll.verticalNormalizedPosition >= -0.01f)
-                {
-                    return;
-                }
-                isRefreshing = true;
-                OnPulledUp?.Invoke();
-            };
+                return;
+            }
+            isRefreshing = true;
+            OnPulledUp?.Invoke();
         }
 
         public void OnRefreshComplete()
