@@ -19,9 +19,7 @@ public class ChatTests
     /// <summary>Another user of the app, made through the backend as that user's app would.</summary>
     public static (long Id, string Token) Person(string name, int gender, int year, double lat, double lon)
     {
-        var email = EntryTests.NewEmail();
-        MatchTests.Api(null, HttpMethod.Post, "/api/rest-auth/registration/", null, new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
-            { ["email"] = email, ["password1"] = "secret123", ["password2"] = "secret123" }));
+        var email = EntryTests.Registered();
         var token = MatchTests.Api(null, HttpMethod.Post, "/api/auth/token/", null, new StringContent(
             "{\"grant_type\":\"password\",\"username\":\"" + email + "\",\"password\":\"secret123\"}", Encoding.UTF8, "application/json"))["access_token"].ToString();
         var profile = MatchTests.Api(null, HttpMethod.Put, "/api/rest-auth/user/", token, new StringContent(FormattableString.Invariant(
@@ -45,6 +43,17 @@ public class ChatTests
         StandInStore.PayNextPurchase();
         app.Do("click buySubscriptionScreen/subscriptionButton");
         app.Until(() => app.Shown("matchingWithPersonScreen/natalMap"), "the revealed report");
+    }
+
+    /// <summary>A chat started from the report of a found person (a chat member), paid to reveal.</summary>
+    private static (string Friend, string Channel) OpenChatWith(TestApp app, string name, int year)
+    {
+        var friend = Person(name + DateTime.UtcNow.Ticks.ToString().Substring(10), 1, year, 48.8, 2.3).Id.ToString();
+        ChatServer.UpdateUserInfoAs(friend, name, "");
+        OpenFoundPersonPaying(app, name);
+        app.Do("click matchingWithPersonScreen/startChatButton");
+        app.UntilScreen("ChannelScreen");
+        return (friend, ChatServer.ChannelsOf(friend).Single());
     }
 
     [Fact]
@@ -90,14 +99,9 @@ public class ChatTests
     [Fact]
     public void AChatStartsFromAMatchAndCarriesMessagesBothWays()
     {
-        var friend = Person("Lou" + DateTime.UtcNow.Ticks.ToString().Substring(10), 1, 2001, 48.8, 2.3);
         using (var app = MatchTests.Dashboard())
         {
-            ChatServer.UpdateUserInfoAs(friend.Id.ToString(), "Lou", "");
-            OpenFoundPersonPaying(app, "Lou");
-            app.Do("click matchingWithPersonScreen/startChatButton");
-            app.UntilScreen("ChannelScreen");
-            var channel = ChatServer.ChannelsOf(friend.Id.ToString()).Single();
+            var (friend, channel) = OpenChatWith(app, "Lou", 2001);
 
             app.Do("type channelScreen/messageInputField Hello there");
             app.Step(2);
@@ -105,9 +109,9 @@ public class ChatTests
             app.Until(() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>().Length == 1, "my message");
             Assert.Equal("", app.Input("channelScreen/messageInputField"));
 
-            ChatServer.SetTypingAs(friend.Id.ToString(), channel, true);
+            ChatServer.SetTypingAs(friend, channel, true);
             app.Until(() => app.Shown("channelScreen/typingStatusLabel"), "the typing state");
-            ChatServer.SendAs(friend.Id.ToString(), channel, "Hi! How are you?");
+            ChatServer.SendAs(friend, channel, "Hi! How are you?");
             app.Until(() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>().Length == 2, "the reply");
 
             Environment.SetEnvironmentVariable("GALLERY_IMAGE", StandInImage());
@@ -126,7 +130,7 @@ public class ChatTests
             app.UntilScreen("ChatScreen");
             app.Until(() => app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Length == 1, "the channel row");
             app.Step(30);
-            ChatServer.SendAs(friend.Id.ToString(), channel, "Are you there?");
+            ChatServer.SendAs(friend, channel, "Are you there?");
             app.Until(() => app.Find("chatScreen/channelsContainer").GetComponentsInChildren<Text>().Any(t => t.text == "1"), "the unread count");
             var row = app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Single();
             UiDriver.Swipe(row.gameObject, true);
@@ -145,15 +149,10 @@ public class ChatTests
     [Fact]
     public void AConversationFromTheListPagesBackAndShowsWhenItWasRead()
     {
-        var friend = Person("Mia" + DateTime.UtcNow.Ticks.ToString().Substring(10), 1, 2002, 48.8, 2.3);
         using (var app = MatchTests.Dashboard())
         {
-            ChatServer.UpdateUserInfoAs(friend.Id.ToString(), "Mia", "");
-            OpenFoundPersonPaying(app, "Mia");
-            app.Do("click matchingWithPersonScreen/startChatButton");
-            app.UntilScreen("ChannelScreen");
-            var channel = ChatServer.ChannelsOf(friend.Id.ToString()).Single();
-            for (var i = 1; i <= 15; i++) ChatServer.SendAs(friend.Id.ToString(), channel, "message " + i);
+            var (friend, channel) = OpenChatWith(app, "Mia", 2002);
+            for (var i = 1; i <= 15; i++) ChatServer.SendAs(friend, channel, "message " + i);
 
             MatchTests.OpenTab(app, 2);
             app.Until(() => app.Shown("chatScreen/channelsContainer") && app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Length == 1, "the channel row");
@@ -171,7 +170,7 @@ public class ChatTests
             app.Until(() => Messages().Length == 16, "my message");
             MatchTests.OpenTab(app, 2);
             app.Until(() => app.Shown("chatScreen/channelsContainer/channelsListItem(Clone)/receivedMarker"), "the sent state");
-            ChatServer.MarkReadAs(friend.Id.ToString(), channel);
+            ChatServer.MarkReadAs(friend, channel);
             app.Until(() => app.Shown("chatScreen/channelsContainer/channelsListItem(Clone)/readMarker"), "the read state");
         }
     }

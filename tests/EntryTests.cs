@@ -14,7 +14,7 @@ public class EntryTests
     public static string NewEmail() => "user" + DateTime.UtcNow.Ticks + "-" + ++count + "@example.com";
 
     /// <summary>An account signed up earlier (through the backend, as another run of the app would).</summary>
-    private static string Registered()
+    public static string Registered()
     {
         var email = NewEmail();
         MatchTests.Api(null, System.Net.Http.HttpMethod.Post, "/api/rest-auth/registration/", null, new System.Net.Http.FormUrlEncodedContent(

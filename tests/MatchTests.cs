@@ -135,24 +135,14 @@ public class MatchTests
     [Fact]
     public void MatchRequestsFromInvitesAreRejectedOrAccepted()
     {
-        string inviterToken(string email)
-        {
-            Api(null, HttpMethod.Post, "/api/rest-auth/registration/", null, new FormUrlEncodedContent(new Dictionary<string, string>
-                { ["email"] = email, ["password1"] = "secret123", ["password2"] = "secret123" }));
-            return Api(null, HttpMethod.Post, "/api/auth/token/", null, new StringContent(
-                "{\"grant_type\":\"password\",\"username\":\"" + email + "\",\"password\":\"secret123\"}", System.Text.Encoding.UTF8, "application/json"))["access_token"].ToString();
-        }
-        void invite(string token, string name, string uuid)
-        {
-            Api(null, HttpMethod.Put, "/api/rest-auth/user/", token, new StringContent("{\"first_name\":\"" + name + "\",\"date_of_birth\":\"1991-02-03T10:00:00\",\"birth_latitude\":48.8,\"birth_longitude\":2.3,\"birth_utcoffset\":1}", System.Text.Encoding.UTF8, "application/json"));
-            Api(null, HttpMethod.Post, "/api/v1/match_request/new", token, new StringContent("{\"id\":\"" + uuid + "\"}", System.Text.Encoding.UTF8, "application/json"));
-        }
+        void invite(string name, string uuid) => Api(null, HttpMethod.Post, "/api/v1/match_request/new", ChatTests.Person(name, 0, 1991, 48.8, 2.3).Token,
+            new StringContent("{\"id\":\"" + uuid + "\"}", System.Text.Encoding.UTF8, "application/json"));
 
         using (var app = Dashboard())
         {
             var uuid = SharedContent.Instance.UserProfile.InviteUrl.Split('/').Last();
-            invite(inviterToken(EntryTests.NewEmail()), "Fay", uuid);
-            invite(inviterToken(EntryTests.NewEmail()), "Gus", uuid);
+            invite("Fay", uuid);
+            invite("Gus", uuid);
             app.Step(120);
             app.Until(() => app.Shown("matchingScreen/matchingRequestsBaner"), "the requests banner");
             Assert.Equal("2", app.Text("matchingRequestsBaner/requestsAmountLabel"));
