@@ -109,7 +109,7 @@ namespace UnityEngine
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in req.Types())
-                    if (GetComponent(t) == null) AddComponent(t);
+                    if (!components.Any(c => !c.destroyed && t.IsInstanceOfType(c))) AddComponent(t);
             var component = (Component)Activator.CreateInstance(type);
             component.gameObjectValue = this;
             components.Add(component);
