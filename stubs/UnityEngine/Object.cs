@@ -114,7 +114,7 @@ namespace UnityEngine
             component.gameObjectValue = this;
             components.Add(component);
             Scene.BindSerializedFields(component);
-            if (activeInHierarchy && component is Behaviour b) Scene.Wake(b, true);
+            if (activeInHierarchy && component is Behaviour b) Scene.Wake(b);
             return component;
         }
 

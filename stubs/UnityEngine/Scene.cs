@@ -41,11 +41,11 @@ namespace UnityEngine
                     continue;
                 }
                 foreach (var b in go.components.OfType<Behaviour>().ToArray())
-                    if (!before.Contains(b) && go.activeInHierarchy && !b.destroyed) Wake(b, false);
+                    if (!before.Contains(b) && go.activeInHierarchy && !b.destroyed) Wake(b);
             }
         }
 
-        internal static void Wake(Behaviour b, bool added)
+        internal static void Wake(Behaviour b)
         {
             if (!b.awoken)
             {
