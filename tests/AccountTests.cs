@@ -34,7 +34,7 @@ public class AccountTests
             app.Do("click settingsScreen/subscriptionsButton");
             app.Until(() => app.Shown("buySubscriptionScreen/subscriptionButton"), "the buy screen");
             Assert.Equal("Then $39.99 per month", app.Text("buySubscriptionScreen/priceLabel"));
-            Assert.Equal("3 days free, then {0}", app.Text("buySubscriptionScreen/subscriptionButtonLabel"));
+            Assert.Equal("Start your 3 free days", app.Text("buySubscriptionScreen/subscriptionButtonLabel"));
             app.Do("click buySubscriptionScreen/subscriptionButton");
             app.Until(() => !app.Shown("buySubscriptionScreen"), "the refusal");
             app.Do("click settingsScreen/subscriptionsButton");

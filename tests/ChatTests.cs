@@ -72,7 +72,6 @@ public class ChatTests
             app.Until(() => Listed("Hal"), "the men aged 22-30 in France");
             Assert.False(Listed("Ivy") || Listed("Jon") || Listed("Kim"));
 
-            app.Find("findFriendsScreen/gendersDropdown").GetComponent<Dropdown>().options.AddRange(new[] { new Dropdown.OptionData("Male"), new Dropdown.OptionData("Female") });
             app.Find("findFriendsScreen/gendersDropdown").GetComponent<Dropdown>().value = 1;
             app.Until(() => Listed("Ivy") && !Listed("Hal"), "the women");
 

@@ -187,7 +187,7 @@ public class EntryTests
         app.Do("click addPersonManuallyScreen/monthsContainer/July");
         app.Do("click addPersonManuallyScreen/daysContainer/15");
         app.Step(20);
-        PickPlace(app, "addPersonManuallyScreen", "Ber", "Berlin, Germany");
+        PickPlace(app, "addPersonManuallyScreen", "Mum", "Mumbai, India");
     }
 
     [Fact]
@@ -201,7 +201,9 @@ public class EntryTests
             FillPersonForm(app, "Ann", "Lee", "femaleToggle", "1991");
             app.Do("call addPersonManuallyScreen AddPersonManuallyScreen.Save_Click");
             app.UntilScreen("RegistrationV2MidScreen");
-            Assert.Equal("Berlin, Germany", SharedContent.Instance.UserProfile.PlaceName);
+            Assert.Equal("Mumbai, India", SharedContent.Instance.UserProfile.PlaceName);
+            // The profile the server sent back holds the half-hour offset.
+            Assert.Equal(5.5f, SharedContent.Instance.UserProfile.UtcOffset);
 
             app.Do("call registrationV2MidScreen RegistrationV2MidScreen.Next_Click");
             app.Until(() => app.Text("addPersonManuallyScreen/screenTitleLabel") == "Your partner's data", "the second person's form");

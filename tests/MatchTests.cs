@@ -96,6 +96,9 @@ public class MatchTests
             app.UntilScreen("MatchingWithPersonScreen");
             app.Until(() => app.Shown("matchingWithPersonScreen/contentContainer") && app.Find("matchingWithPersonScreen/contentContainer").GetComponentsInChildren<MatchingAspect>().Length > 0, "the aspects");
             Assert.True(app.Shown("matchingWithPersonScreen/natalMap"));
+            // The rows run best first, each showing its score.
+            var best = Api(app, HttpMethod.Get, "/api/v1/match/", MyToken())["results"].First(m => m["raw_user"]["first_name"].ToString().Contains("Carl"))["synastry"]["texts"].Max(t => (int)t["score"]);
+            Assert.Equal(best + "%", app.Find("matchingWithPersonScreen/contentContainer").GetComponentsInChildren<Text>().First(t => t.name == "scoreLabel").text);
 
             app.Do("call Services Navigator.GoBack");
             app.UntilScreen("MatchingScreen");

@@ -53,7 +53,7 @@ public class ProfileTests
             app.Until(() => app.Input("editUserProfileScreen/placeInputField") == "Paris, France", "the stored place");
             app.Do("type editUserProfileScreen/firstNameInput Anna");
             app.Do("toggle editUserProfileScreen/maleToggle");
-            EntryTests.PickPlace(app, "editUserProfileScreen", "Tok", "Tokyo, Japan");
+            EntryTests.PickPlace(app, "editUserProfileScreen", "Mum", "Mumbai, India");
             System.Environment.SetEnvironmentVariable("GALLERY_IMAGE", ChatTests.StandInImage());
             app.Do("click editUserProfileScreen/openGalleryButton");
             app.Step(5);
@@ -64,8 +64,8 @@ public class ProfileTests
             var stored = MatchTests.Api(app, System.Net.Http.HttpMethod.Get, "/api/rest-auth/user/", MatchTests.MyToken());
             Assert.Equal("Anna", stored["first_name"].ToString());
             Assert.Equal(1, (int)stored["gender"]);
-            Assert.Equal("Tokyo, Japan", stored["birth_place_name"].ToString());
-            Assert.Equal(9.0, (double)stored["birth_utcoffset"]);
+            Assert.Equal("Mumbai, India", stored["birth_place_name"].ToString());
+            Assert.Equal(5.5, (double)stored["birth_utcoffset"]);
         }
     }
 

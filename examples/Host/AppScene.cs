@@ -6,6 +6,7 @@ using System.Reflection;
 using Assets.Scripts.Common;
 using Assets.Scripts.Common.Services;
 using Assets.Scripts.Common.Services.API;
+using Assets.Scripts.Common.Services.API.Models;
 using Assets.Scripts.Common.Services.ChatService;
 using Assets.Scripts.Common.Services.Facebook;
 using Assets.Scripts.Common.Services.IAP;
@@ -66,6 +67,16 @@ public static class AppScene
         var horoscope = canvas.GetComponentsInChildren<HoroscopeDetailsScreen>(true).Single();
         AddToggles(horoscope, "signsGroup", SharedContent.Instance.Signs.Select(x => x.SignName), horoscope.OnSign_Click);
         AddToggles(horoscope, "periodsGroup", new[] { "day", "week", "month" }, horoscope.OnPeriod_Click);
+        // An aspect row's slider runs over the score's 0-100, and its label reads the slider's start.
+        foreach (var screen in new Component[] { canvas.GetComponentsInChildren<MatchingWithPersonScreen>(true).Single(), canvas.GetComponentsInChildren<MatchedCelebsDetailsScreen>(true).Single() })
+        {
+            var aspect = Field<MatchingAspect>(screen, "aspectPrefab");
+            Field<UnityEngine.UI.Slider>(aspect, "scoreSlider").maxValue = 100;
+            Field<UnityEngine.UI.Text>(aspect, "scoreLabel").text = "0%";
+        }
+        // Find friends' genders, in the order of the API's gender numbers (option 0 is gender 1).
+        Field<UnityEngine.UI.Dropdown>(canvas.GetComponentsInChildren<FindFriendsScreen>(true).Single(), "gendersDropdown").options
+            .AddRange(new[] { UserGender.Male, UserGender.Female }.Select(g => new UnityEngine.UI.Dropdown.OptionData(g.ToString())));
         return manager;
     }
 

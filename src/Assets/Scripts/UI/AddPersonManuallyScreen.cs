@@ -350,8 +350,8 @@ namespace Assets.Scripts.UI
             profile.PlaceId = placeAutocomplete.SelectedPlace.PlaceId;
             profile.Latitude = placeAutocomplete.SelectedPlace.Geometry.Location.Latitude;
             profile.Longitude = placeAutocomplete.SelectedPlace.Geometry.Location.Longtitude;
-            // This converts minutes to hours, for example 120 gives 2.
-            profile.UtcOffset = (float)(placeAutocomplete.SelectedPlace.UtcOffset/60);
+            // This converts minutes to hours, for example 330 gives 5.5.
+            profile.UtcOffset = (float)placeAutocomplete.SelectedPlace.UtcOffset/60;
 
             // The texture is copied only when the user picked a new photo this session. Otherwise
             // the previous AvatarImage is kept.

@@ -338,8 +338,8 @@ namespace Assets.Scripts.UI
 
             profile.Latitude = placeAutocomplete.SelectedPlace.Geometry.Location.Latitude;
             profile.Longitude = placeAutocomplete.SelectedPlace.Geometry.Location.Longtitude;
-            // UtcOffset is divided by 60 with integer-style scaling, e.g. 180 becomes 3.
-            profile.UtcOffset = placeAutocomplete.SelectedPlace.UtcOffset / 60;
+            // UtcOffset arrives in minutes and is stored in hours, e.g. 330 becomes 5.5.
+            profile.UtcOffset = (float)placeAutocomplete.SelectedPlace.UtcOffset / 60;
 
             var date = datepicker.PickedDate;
             var time = timepicker.PickedTime;
