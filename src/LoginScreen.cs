@@ -33,10 +33,11 @@ public class LoginScreen : BaseScreen
 
 		StartCoroutine(SetPlaceholders());
 
-		// The subscription is never disposed, so HandleFailure checks whether the screen is active
-		// before touching the UI.
+		// The subscription ends when the screen is destroyed; while it lives, HandleFailure checks
+		// whether the screen is active before touching the UI.
 		MessageBroker.Default.Receive<WrongCredentialsMessage>()
-		             .Subscribe(mes => HandleFailure(mes.Payload));
+		             .Subscribe(mes => HandleFailure(mes.Payload))
+		             .AddTo(this);
 	}
 
 	public override void ChangeState (Assets.Scripts.UI.Utils.Enums.ScreenStates newState, bool isReverse = false)
@@ -51,8 +52,8 @@ public class LoginScreen : BaseScreen
 
 	IEnumerator SetPlaceholders ()
 	{
-		// The loop exits as soon as either field is initialized, not only when both are.
-		while (!emailInput.InputField.Initialized && !passwordInput.InputField.Initialized)
+		// The loop exits once both fields are initialized.
+		while (!emailInput.InputField.Initialized || !passwordInput.InputField.Initialized)
 		{
 			yield return new WaitForSeconds(0.2f);
 		}
@@ -101,6 +102,7 @@ public class LoginScreen : BaseScreen
 		if (model.PasswordErrors != null
 		    && model.PasswordErrors.Any())
 		{
+			passwordInput.validationErrorLabel.gameObject.SetActive(true);
 			passwordInput.validationErrorLabel.text = string.Join("\n", model.PasswordErrors);
 		}
 

@@ -58,19 +58,18 @@ public static class MonoBehaviourExtensions
     
     private static IEnumerator RequestPermissionsCororutine(AndroidPermission permission, IPendingPromise onDone)
     {
-        var waitForSeconds = new WaitForSeconds(0.3f);
-         
         if (UniAndroidPermission.IsPermitted(permission))
         {
             onDone.Resolve();
             yield break;
         }
         
-        UniAndroidPermission.RequestPermission(permission);
+        var answered = false;
+        Action answer = () => answered = true;
+        UniAndroidPermission.RequestPermission(permission, answer, answer, answer);
 
-        // The result is checked once, 0.3 seconds after the request, so a slower answer from the
-        // user counts as refused.
-        yield return waitForSeconds;
+        // The result is checked once the user has answered the dialog, however long that takes.
+        yield return new WaitUntil(() => answered);
         
         if (UniAndroidPermission.IsPermitted(permission))
         {

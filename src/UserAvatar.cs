@@ -10,6 +10,8 @@ public class UserAvatar : MonoBehaviour
     [SerializeField] private AspectRatioFitter aspectFitter;
 
     private string currentUrl = string.Empty;
+    /// <summary>The URL asked for last; an answer for an earlier one is dropped.</summary>
+    private string requestedUrl;
 
     /// <summary>
     /// Captured in Awake and restored whenever a texture is applied; skipped while it is zero.
@@ -47,6 +49,7 @@ public class UserAvatar : MonoBehaviour
         // The placeholder stays visible until some texture has loaded, even when a URL is given.
         defaultAvatar.SetActive(string.IsNullOrEmpty(url) || avatarImage.texture == null);
 
+        requestedUrl = url;
         // An empty URL, or the one already shown, starts no request.
         if (string.IsNullOrEmpty(url) || url.Equals(currentUrl))
         {
@@ -56,6 +59,8 @@ public class UserAvatar : MonoBehaviour
         ImageService.GetImage(url)
             .Then(cachedImage =>
             {
+                if (url != requestedUrl)
+                    return;
                 SetTexture(cachedImage);
                 // Set only after a successful load, so a failed request reloads the last image
                 // that did load.
@@ -65,6 +70,9 @@ public class UserAvatar : MonoBehaviour
             })
             .Catch(ex =>
             {
+                // The last image that did load comes back; with none loaded yet there is none.
+                if (url != requestedUrl || string.IsNullOrEmpty(currentUrl))
+                    return;
                 ImageService.GetImage(currentUrl)
                     .Then(SetTexture);
             });

@@ -40,12 +40,13 @@ public class UserSignScreen : BaseScreen
 
         signGameObject.SetActive(true);
         // After 3 seconds the screen confirms by itself. It uses Invoke by method name, so a
-        // manual Next_Click before then still leaves the timed call pending.
+        // manual Next_Click before then cancels the timed call.
         this.InvokeAction(Next_Click, 3);
     }
 
     public void Next_Click()
     {
+        this.CancelInvokeAction(Next_Click);
         ConfirmAction(model);
     }
 }

@@ -9,7 +9,7 @@ namespace Kakera
         public event ImageDelegate Completed;
         public event ErrorDelegate Failed;
 
-        IPicker picker = new PickerAndroid();
+        IPicker picker = Application.platform == RuntimePlatform.Android ? (IPicker)new PickerAndroid() : new PickerUnsupported();
 
 		public void Show(string title, string outputFileName, int maxSize)
         {

@@ -166,3 +166,29 @@ namespace UniRx
             });
     }
 }
+
+namespace UniRx
+{
+    public static class DisposableExtensions
+    {
+        /// <summary>Disposes the subscription when the component's game object is destroyed.</summary>
+        public static T AddTo<T>(this T disposable, Component gameObjectComponent) where T : IDisposable
+        {
+            var holder = gameObjectComponent.gameObject;
+            var trigger = holder.GetComponents<Triggers.ObservableDestroyTrigger>().FirstOrDefault() ?? holder.AddComponent<Triggers.ObservableDestroyTrigger>();
+            trigger.Disposables.Add(disposable);
+            return disposable;
+        }
+    }
+}
+
+namespace UniRx.Triggers
+{
+    /// <summary>Holds the subscriptions added to its game object and disposes them on its OnDestroy.</summary>
+    public class ObservableDestroyTrigger : MonoBehaviour
+    {
+        internal readonly CompositeDisposable Disposables = new CompositeDisposable();
+
+        private void OnDestroy() => Disposables.Dispose();
+    }
+}

@@ -34,7 +34,7 @@ namespace Assets.Scripts.UI
 
         /// <summary>
         /// All members of the bundle. The spawned items in itemsContainer are always a prefix of
-        /// this list, so childCount is the index of the next one to show.
+        /// this list, so their count is the index of the next one to show.
         /// </summary>
         private readonly List<PersonModel> celebreties = new List<PersonModel>();
 
@@ -47,8 +47,8 @@ namespace Assets.Scripts.UI
             itemsContainerScrollRect.OnDragEndHandler += () =>
             {
                 // Pulling past the bottom gives a normalized position below zero. Nothing loads
-                // while every member already has an item.
-                if (itemsContainerScrollRect.verticalNormalizedPosition < -0.01f && itemsContainer.childCount < celebreties.Count)
+                // while every member already has an item, or while the spinner shows a load.
+                if (itemsContainerScrollRect.verticalNormalizedPosition < -0.01f && itemsContainer.CountChildren<CelebrityInBundleItem>() < celebreties.Count && !spinner.activeSelf)
                 {
                     spinner.SetActive(true);
                     ShowCelebreties();
@@ -81,14 +81,15 @@ namespace Assets.Scripts.UI
                         (
                             celebs =>
                             {
-                                // Another caller may have filled the cache while the request was
-                                // running. In that case the new members are appended instead of
-                                // being added under the same key, because Add would throw on a
-                                // duplicate key.
+                                // Another request for this bundle (the popup was reopened while
+                                // both ran) may have filled the cache and shown the members
+                                // already; this answer then adds nothing.
                                 if (SharedContent.Instance.CelebretiesInBundles.ContainsKey(bundle.BundleModel.Id))
-                                    SharedContent.Instance.CelebretiesInBundles[bundle.BundleModel.Id].AddRange(celebs);
-                                else
-                                    SharedContent.Instance.CelebretiesInBundles.Add(bundle.BundleModel.Id, celebs);
+                                    return;
+                                SharedContent.Instance.CelebretiesInBundles.Add(bundle.BundleModel.Id, celebs);
+                                // An answer that comes after the popup was closed is only cached.
+                                if (CurrentState != ScreenStates.Visible)
+                                    return;
                                 celebreties.AddRange(celebs);
                                 ShowCelebreties();
                             }
@@ -97,6 +98,7 @@ namespace Assets.Scripts.UI
                             e =>
                             {
                                 print("Error! " + e.Message);
+                                spinner.SetActive(false);
                             }
                         );
                 }
@@ -115,21 +117,20 @@ namespace Assets.Scripts.UI
 
         private void ShowCelebreties()
         {
-            // The half-second delay lets the spinner show before items are spawned. Two drags made
-            // during the delay both read the same childCount, so the same ten members can be
-            // spawned twice.
+            // The half-second delay lets the spinner show before items are spawned. A drag made
+            // during the delay loads nothing, since the spinner is on.
             Observable.Timer(TimeSpan.FromSeconds(0.5)).ObserveOnMainThread().Subscribe(_ =>
             {
                 // Example: with 25 members and 20 items already spawned, this takes members 21 to
                 // 25.
-                celebreties.Skip(itemsContainer.childCount).Take(10).ToList()
+                celebreties.Skip(itemsContainer.CountChildren<CelebrityInBundleItem>()).Take(10).ToList()
                 .ForEach(celebrety =>
                     Instantiate(celebrityInBundleItemPrefab, itemsContainer).Init(celebrety));
 
                 spinner.SetActive(false);
                 // The load-more label shows only while some members are still unspawned. The label
                 // is then moved below the newest items.
-                scrollLabel.gameObject.SetActive(celebreties.Any() && itemsContainer.childCount < celebreties.Count);
+                scrollLabel.gameObject.SetActive(celebreties.Any() && itemsContainer.CountChildren<CelebrityInBundleItem>() < celebreties.Count);
                 scrollLabel.rectTransform.SetAsLastSibling();
             });
         }

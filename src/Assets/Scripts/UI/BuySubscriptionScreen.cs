@@ -147,8 +147,9 @@ namespace Assets.Scripts.UI
                 {
                     ToastManager.Instance.ShowToast(LocalizationService.Instance.GetTextByKey("UnexpectedError"));
                     // If the product is not in the store list, the screen cancels through the same
-                    // path as the back button. The spinner stays on.
+                    // path as the back button, and stays hidden.
                     confirmCancelationButton.onClick.Invoke();
+                    return;
                 }
 
                 // The screen is shown only once products have loaded. On failure it stays in its

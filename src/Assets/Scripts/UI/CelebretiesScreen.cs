@@ -74,9 +74,14 @@ namespace Assets.Scripts.UI
             foreach (var bundle in current)
             {
                 CelebretiesBundle instance;
-                // A bundle that already has an item is skipped. Because new items are appended at
-                // the end, the on-screen order only follows price on the first build.
-                if (bundleInstances.FirstOrDefault(bi => bi.BundleModel.Id == bundle.Id) != null) continue;
+                // A bundle that already has an item keeps it, moved to the end like a new item, so
+                // the on-screen order follows price on every build.
+                var existing = bundleInstances.FirstOrDefault(bi => bi.BundleModel.Id == bundle.Id);
+                if (existing != null)
+                {
+                    existing.transform.SetAsLastSibling();
+                    continue;
+                }
                 instance = Instantiate(bundlePrefab, bundlesContainer);
                 instance.Init(bundle);
                 // The click handler captures this instance. It is declared inside the loop so that

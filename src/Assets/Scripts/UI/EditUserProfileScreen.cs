@@ -240,8 +240,8 @@ namespace Assets.Scripts.UI
         /// </summary>
         IEnumerator SetPlaceholders()
         {
-            // The loop stops as soon as either field is initialized, not only when both are.
-            while (!firstNameInput.InputField.Initialized && !lastNameInput.InputField.Initialized)
+            // The loop stops once both fields are initialized.
+            while (!firstNameInput.InputField.Initialized || !lastNameInput.InputField.Initialized)
             {
                 yield return new WaitForSeconds(.2f);
             }

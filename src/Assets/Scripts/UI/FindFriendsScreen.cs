@@ -57,6 +57,10 @@ namespace Assets.Scripts.UI
 
         private int loadedPersonsCount;
         private bool fetching;
+        /// <summary>Counts the filter changes, so an answer for an earlier filter is dropped.</summary>
+        private int fetchGeneration;
+        /// <summary>The age range the list was fetched with, which the panel's blocker puts back.</summary>
+        private float appliedMinAge = 22, appliedMaxAge = 30;
         private string lastSelectedCountryCode;
 
         private void Start()
@@ -79,9 +83,8 @@ namespace Assets.Scripts.UI
                     var scroll = countriesDropdown.GetComponentInChildren<ScrollRect>();
                     if(scroll == null) return;
                     // Maps the selected index to a scroll position, top = 1. With 11 options and
-                    // value 5: 1 - 5/10 = 0.5. A single option divides by zero and the clamp
-                    // receives NaN.
-                    scroll.verticalNormalizedPosition = Mathf.Clamp01(1 - 1f / (countriesDropdown.options.Count - 1) * countriesDropdown.value);
+                    // value 5: 1 - 5/10 = 0.5. A single option stays at the top.
+                    scroll.verticalNormalizedPosition = countriesDropdown.options.Count > 1 ? Mathf.Clamp01(1 - 1f / (countriesDropdown.options.Count - 1) * countriesDropdown.value) : 1;
                 });
             
             gendersDropdown.onValueChanged.AddListener(_ => ClearAndFetch());
@@ -111,10 +114,13 @@ namespace Assets.Scripts.UI
             applyAgeFilterButton.onClick.AddListener(ClearAndFetch);
 
             ageFilterPanelToggle.onValueChanged.AddListener(ageFilterPanel.SetActive);
-            // Tapping outside the panel discards the unsaved range and closes it without fetching.
+            // Tapping outside the panel discards the unsaved range, putting back the one the list
+            // was fetched with, and closes it without fetching.
             ageFilterPanelBlocker.onClick.AddListener(() =>
             {
-                clearAgeFilterButton.onClick.Invoke();
+                agesRangeSlider.SelectedMaxValue = agesRangeSlider.MaxValue;
+                agesRangeSlider.SelectedMinValue = appliedMinAge;
+                agesRangeSlider.SelectedMaxValue = appliedMaxAge;
                 ageFilterPanelToggle.isOn = false;
             });
         }
@@ -145,20 +151,26 @@ namespace Assets.Scripts.UI
                     countriesDropdown.value = countriesDropdown.options.FindIndex(
                         o => ((CountriesOptionData) o).Code.Equals(userCountryCode));
                 })
-                .Then(ClearAndFetch);
+                .Then(ClearAndFetch)
+                .Catch(e =>
+                {
+                    spinner.SetActive(false);
+                    ToastManager.Instance.ShowToast(e.Message);
+                });
             
             base.OnNavigationComplete();
         }
 
         /// <summary>
         /// The fetching flag drops overlapping requests, such as repeated pulls, until the current
-        /// one finishes or fails.
+        /// one finishes or fails. A filter change starts a new generation, whose fetch goes out.
         /// </summary>
         private void FetchPersons()
         {
             if (fetching)
                 return;
             fetching = true;
+            var generation = fetchGeneration;
 
             var code = ((CountriesOptionData)countriesDropdown.options[countriesDropdown.value]).Code;
 
@@ -169,6 +181,8 @@ namespace Assets.Scripts.UI
                     loadedPersonsCount == 0 ? 100 : 50, loadedPersonsCount)
                     .Then(persons =>
                     {
+                        if (generation != fetchGeneration)
+                            return;
                         for (var i = 0; i < persons.Count; i++)
                         {
                             var instance = Instantiate(findFriendsListItemPrefab, findFriendsScroll.content);
@@ -183,9 +197,12 @@ namespace Assets.Scripts.UI
                     })
                     .Catch(e =>
                     {
+                        if (generation != fetchGeneration)
+                            return;
                         spinner.SetActive(false);
                         pullToRefresh.OnRefreshComplete();
                         fetching = false;
+                        ToastManager.Instance.ShowToast(e.Message);
                     });
         }
 
@@ -203,6 +220,10 @@ namespace Assets.Scripts.UI
         private void ClearAndFetch()
         {
             spinner.SetActive(true);
+            fetchGeneration++;
+            fetching = false;
+            appliedMinAge = agesRangeSlider.SelectedMinValue;
+            appliedMaxAge = agesRangeSlider.SelectedMaxValue;
             loadedPersonsCount = 0;
             findFriendsScroll.content.RemoveChildren();
             ageFilterPanelToggle.isOn = false;

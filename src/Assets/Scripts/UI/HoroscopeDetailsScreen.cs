@@ -83,11 +83,12 @@ namespace Assets.Scripts.UI
             else
             {
                 // With no horoscopes loaded yet, they are fetched once and Init runs again with
-                // the same arguments. If the call returns an empty list, Init fetches again.
+                // the same arguments. If the call returns an empty list, nothing more is done.
                 APIService.Instance.GetHoroscopes().Then(items =>
                 {
                     SharedContent.Instance.Horoscopes.AddRange(items);
-                    Init(subject, periodName);
+                    if (items.Any())
+                        Init(subject, periodName);
                 });
             }
         }
@@ -247,10 +248,11 @@ namespace Assets.Scripts.UI
                                                        x.Date.Month == currentDate.Month &&
                                                        x.Date.Year == currentDate.Year);
                 case 1:
-                    // Compares only the ISO week number, not the year. The same week of another
-                    // year can be served from cache.
+                    // The same ISO week number less than seven days apart is the same week, so the
+                    // same week of another year is not served from cache.
                     return cachedPredictions.FirstOrDefault(x => x.HoroscopeId == horoscopes[currentHoroscopeIndex].Id && x.SignName.Equals(currentSign) &&
-                                                       x.Date.GetIso8601WeekOfYear() == currentDate.GetIso8601WeekOfYear());
+                                                       x.Date.GetIso8601WeekOfYear() == currentDate.GetIso8601WeekOfYear() &&
+                                                       Math.Abs((x.Date - currentDate).TotalDays) < 7);
                 case 2:
                     return cachedPredictions.FirstOrDefault(x => x.HoroscopeId == horoscopes[currentHoroscopeIndex].Id && x.SignName.Equals(currentSign) &&
                                                        x.Date.Month == currentDate.Month &&

@@ -37,6 +37,8 @@ namespace Assets.Scripts.UI
         private List<MatchingWithCelebretyModel> matchings = new List<MatchingWithCelebretyModel>();
         private long bundleId;
         private int celebWichDisplayedFirstIndex;
+        /// <summary>The snap after a drag; it ends when the screen is disabled.</summary>
+        private IDisposable snapTimer;
         public Action<long, Action<MatchingDetailsWithCelebretyResponse>> GetMatchingDetailsWithCelebrety { get; set; }
 
         private void Start()
@@ -46,7 +48,7 @@ namespace Assets.Scripts.UI
             {
                 // The 500 ms delay lets the drag inertia run. Motion is then stopped and the view
                 // snaps to the toggle nearest the current scroll position.
-                Observable.Timer(TimeSpan.FromMilliseconds(500)).ObserveOnMainThread().Subscribe(_ =>
+                snapTimer = Observable.Timer(TimeSpan.FromMilliseconds(500)).ObserveOnMainThread().Subscribe(_ =>
                 {
                     celebsTogglerScrollRect.StopMovement();
                     int positionIndex = 0;
@@ -83,9 +85,8 @@ namespace Assets.Scripts.UI
                 var match = matchings[localIndex];
                 var toggle = Instantiate(celebTogglePrefab, celebsContainer);
                 // The scroll position is spread evenly over 0 to 1. With 5 celebrities, index 2
-                // gets 0.5. A single match divides by zero, and Clamp01 turns the result into 0 or
-                // 1.
-                toggle.Init(match.Person, localIndex, false, celebToggleGroup, Mathf.Clamp01(1f / (matchings.Count - 1) * localIndex));
+                // gets 0.5. A single match sits at 0.
+                toggle.Init(match.Person, localIndex, false, celebToggleGroup, matchings.Count > 1 ? Mathf.Clamp01(1f / (matchings.Count - 1) * localIndex) : 0);
                 toggle.OnSelected = (avaImage, posInScroll) =>
                 {
                     celebsTogglerScrollRect.DOHorizontalNormalizedPos(posInScroll, 0.3f).Play();
@@ -153,6 +154,7 @@ namespace Assets.Scripts.UI
 
         private void OnDisable()
         {
+            snapTimer?.Dispose();
             synastryBanner.Reset();
             natalMap.ResetMap();
             celebToggles.Clear();

@@ -45,6 +45,8 @@ namespace Assets.Scripts.UI
         private Text scrollLabel;
 
         private string shareLink;
+        /// <summary>True while the bundle's matchings are being fetched.</summary>
+        private bool loadingMatchings;
 
         public List<MatchingWithCelebretyModel> Matchings { get; private set; }
 
@@ -59,8 +61,9 @@ namespace Assets.Scripts.UI
             matchingsScroll.OnDragEndHandler += () =>
             {
                 // A negative vertical position means the list was dragged past its bottom edge;
-                // load more only if some matchings are still unspawned.
-                if (matchingsScroll.verticalNormalizedPosition < -0.01f && container.CountChildren<MatchingListItem>() < Matchings.Count)
+                // load more only if some matchings are still unspawned and no load is showing its
+                // spinner.
+                if (matchingsScroll.verticalNormalizedPosition < -0.01f && container.CountChildren<MatchingListItem>() < Matchings.Count && !spinner.activeSelf)
                 {
                     spinner.SetActive(true);
                     StartCoroutine(Spawner());
@@ -88,15 +91,18 @@ namespace Assets.Scripts.UI
 
             if (!Matchings.Any())
             {
+                loadingMatchings = true;
                 APIService.Instance.GetMatchingsForBundle(bundleModel.Id)
                      .Then(res =>
                      {
                          Matchings.AddRange(res);
 
-                         // The fetched results also go into the shared cache, so reopening this
-                         // bundle skips the request.
-                         Observable.Start(() => SharedContent.Instance.MatchingWithCelebretyModels.AddRange(res)).Subscribe();
-                     });
+                         // The fetched results also go into the shared cache, on the main thread
+                         // like every read of it, so reopening this bundle skips the request.
+                         SharedContent.Instance.MatchingWithCelebretyModels.AddRange(res);
+                         loadingMatchings = false;
+                     })
+                     .Catch(e => loadingMatchings = false);
             }
         }
 
@@ -115,7 +121,8 @@ namespace Assets.Scripts.UI
 
             var waitBeforeNextSpawn = new WaitForSeconds(0.15f);
 
-            while (!Matchings.Any()) yield return waitBeforeNextSpawn;
+            // Waits for the fetch; a bundle with no matchings, or a failed fetch, spawns nothing.
+            while (loadingMatchings) yield return waitBeforeNextSpawn;
 
             spinner.SetActive(false);
 

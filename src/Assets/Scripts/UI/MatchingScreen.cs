@@ -291,7 +291,9 @@ namespace Assets.Scripts.UI
                 // here uses the bundles from the previous load until FillCelebsBanner runs.
                 TogglePromoSection();
                 spinner.SetActive(false);
-            });
+            })
+            // The error itself reaches the user as a toast through APIService.ErrorCatched.
+            .Catch(e => spinner.SetActive(false));
         }
 
         private void TogglePromoSection()

@@ -112,6 +112,8 @@ namespace Assets.Scripts.UI
 		/// </summary>
 		private void OnSubscribed()
 		{
+			// The opponent stays revealed when the screen is shown again without a new Init.
+			isHiddenOpponent = false;
 			shareButton.gameObject.SetActive(true);
 			infographicAspects.ForEach(a => a.SetActive(false));
 			subscribeButton.transform.parent.gameObject.SetActive(false);

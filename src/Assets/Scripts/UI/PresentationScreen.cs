@@ -150,7 +150,7 @@ namespace Assets.Scripts.UI
             presentationControls.SetActive(true);
             slidesScrollRectTransform.anchorMax = Vector2.one;
             slidesScrollRectTransform.anchorMin = Vector2.zero;
-            slidesScrollRectTransform.localScale = Vector2.one;
+            slidesScrollRectTransform.localScale = Vector3.one;
             progressIndicatorsContainer.gameObject.SetActive(true);
             cancelButton.gameObject.SetActive(true);
             indicators.ForEach(i =>

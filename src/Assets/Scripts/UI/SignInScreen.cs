@@ -33,11 +33,12 @@ namespace Assets.Scripts.UI
             passwordInput.AddValidator(new LengthTextValidator(4, 30));
             StartCoroutine(SetPlaceholders());
             // WrongCredentialsMessage is received while the screen is inactive too, so
-            // HandleFailure filters by activeInHierarchy.
+            // HandleFailure filters by activeInHierarchy. The subscription ends when the screen is
+            // destroyed.
             MessageBroker.Default.Receive<WrongCredentialsMessage>().Subscribe(mes =>
             {
                 this.HandleFailure(mes.Payload);
-            });
+            }).AddTo(this);
         }
 
         /// <summary>

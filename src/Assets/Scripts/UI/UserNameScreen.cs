@@ -43,8 +43,8 @@ namespace Assets.Scripts.UI
 
 		private System.Collections.IEnumerator SetPlaceholders()
         {
-            // Waits while both fields are uninitialized; the loop stops once either one is ready.
-            while (!firstNameInput.InputField.Initialized && !lastNameInput.InputField.Initialized)
+            // Waits while either field is uninitialized; the loop stops once both are ready.
+            while (!firstNameInput.InputField.Initialized || !lastNameInput.InputField.Initialized)
             {
                 yield return new WaitForSeconds(0.2f);
             }

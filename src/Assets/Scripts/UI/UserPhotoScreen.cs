@@ -88,6 +88,7 @@ namespace Assets.Scripts.UI
 			spinner.SetActive(false);
 			// With no avatar yet, the Upload and Skip buttons are the ones meant to be shown.
 			isUploading = model.AvatarImage == null;
+			ToggleButtons();
 			this.model = model;
 			backButton.SetActive(!Navigator.Instance.IsHistoryEmpty);
 		}

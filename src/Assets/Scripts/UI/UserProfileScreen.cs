@@ -120,8 +120,9 @@ namespace Assets.Scripts.UI
 				{
 					SharedContent.Instance.HoroscopeSubjects.AddRange(subjects);
 					// Calls itself again after the fetch fills the shared list; an empty response
-					// leaves the tiles unbuilt.
-					SetHoroscopeSubjects();
+					// leaves the tiles unbuilt, with no further request.
+					if (subjects.Any())
+						SetHoroscopeSubjects();
 				});
 			}
 			else

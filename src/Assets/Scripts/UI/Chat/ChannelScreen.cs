@@ -106,25 +106,25 @@ namespace Assets.Scripts.UI.Chat
                 }
             };
 
-            // These subscriptions are never disposed; each handler guards on activeInHierarchy and
-            // channel URL instead.
-            MessageBroker.Default.Receive<ChatMessageReceived>().Subscribe(args => { OnMessageReceived(args.Channel, args.Message); });
-            MessageBroker.Default.Receive<ChatMessageDeleted>().Subscribe(args => { OnMessageDeleted(args.Channel, args.MessageId); });
-            MessageBroker.Default.Receive<ChatTypingStatusUpdated>().Subscribe(args => { OnTypingStatusUpdated(args.Channel as GroupChannel); });
+            // These subscriptions end when the screen is destroyed; until then each handler guards
+            // on activeInHierarchy and channel URL.
+            MessageBroker.Default.Receive<ChatMessageReceived>().Subscribe(args => { OnMessageReceived(args.Channel, args.Message); }).AddTo(this);
+            MessageBroker.Default.Receive<ChatMessageDeleted>().Subscribe(args => { OnMessageDeleted(args.Channel, args.MessageId); }).AddTo(this);
+            MessageBroker.Default.Receive<ChatTypingStatusUpdated>().Subscribe(args => { OnTypingStatusUpdated(args.Channel as GroupChannel); }).AddTo(this);
             // Read receipt changes reuse the typing handler so the header and typing label refresh
             // together.
-            MessageBroker.Default.Receive<ChatReadReceiptUpdated>().Subscribe(args => { OnTypingStatusUpdated(args.Channel as GroupChannel); });
+            MessageBroker.Default.Receive<ChatReadReceiptUpdated>().Subscribe(args => { OnTypingStatusUpdated(args.Channel as GroupChannel); }).AddTo(this);
             MessageBroker.Default.Receive<ShowSendbirdInAppNotificationMessage>().Subscribe(data =>
             {
-                // currentChannel is not checked for null here, so a notification arriving before
-                // Init would throw.
-                if (!currentChannel.Url.Equals(data.Payload.ChatChannel.Url))
+                // Only a notification for the channel open on this screen, while it shows,
+                // reloads it; a screen left behind does not mark messages read.
+                if (!gameObject.activeInHierarchy || !currentChannel.Url.Equals(data.Payload.ChatChannel.Url))
                 {
                     return;
                 }
 
                 ReloadAllMessages();
-            });
+            }).AddTo(this);
         }
 
         private void OnApplicationFocus(bool focus)
@@ -271,8 +271,8 @@ namespace Assets.Scripts.UI.Chat
 
             FillLastSeenLabel(opponent);
 
-            // Substring(0,2) throws if the nickname is shorter than two characters.
-            avatar.Init(opponent.ProfileUrl, opponent.Nickname.Substring(0,2));
+            // Up to two characters of the nickname; a shorter one is taken whole.
+            avatar.Init(opponent.ProfileUrl, opponent.Nickname.Substring(0, Math.Min(2, opponent.Nickname.Length)));
 
             // without this channel will not be updated (unread message count carshes)
             currentChannel.SetPushPreference(true, e =>

@@ -95,7 +95,7 @@ namespace Assets.Scripts.UI.Chat
             // Assumes exactly one member other than the current user; First throws otherwise.
             opponent = channel.Members.First(x => !x.UserId.Equals(SharedContent.Instance.UserProfile.Id.ToString()));
             
-            userAvatar.Init(opponent.ProfileUrl, opponent.Nickname.Substring(0, 2));
+            userAvatar.Init(opponent.ProfileUrl, opponent.Nickname.Substring(0, Math.Min(2, opponent.Nickname.Length)));
             
             IsOnline = opponent.ConnectionStatus == User.UserConnectionStatus.Online;
             onlineIndicator.color = IsOnline ? Color.green : Color.white;
@@ -114,9 +114,8 @@ namespace Assets.Scripts.UI.Chat
             UnreadMessagesCount = channel.UnreadMessageCount;
             // enable badge only if there is unread messages
             badge.SetActive(UnreadMessagesCount > 0);
-            // Must come after SetActive; if the row itself is inactive the label stays empty even
-            // with unread messages.
-            badgeLabel.text = badge.activeInHierarchy ? UnreadMessagesCount + "" : string.Empty;
+            // Follows the badge's own state, so a row updated while inactive still gets its count.
+            badgeLabel.text = badge.activeSelf ? UnreadMessagesCount + "" : string.Empty;
             
             // Resets any swipe offset, so an updated row always shows with the remove button
             // hidden.

@@ -42,11 +42,12 @@ namespace Assets.Scripts.UI.Chat
                 // someone writes in it.
                 PlayerPrefs.DeleteKey(args.Channel.Url);
                 FetchChannels();
-            });
-            MessageBroker.Default.Receive<ChatMessageDeleted>().Subscribe(args => FetchChannels());
-            MessageBroker.Default.Receive<ChatTypingStatusUpdated>().Subscribe(args => FetchChannels());
-            MessageBroker.Default.Receive<ChatReadReceiptUpdated>().Subscribe(args => FetchChannels());
-            MessageBroker.Default.Receive<ChatChannelPropertiesChanged>().Subscribe(args => FetchChannels());
+            }).AddTo(this);
+            // Each subscription ends when the screen is destroyed.
+            MessageBroker.Default.Receive<ChatMessageDeleted>().Subscribe(args => FetchChannels()).AddTo(this);
+            MessageBroker.Default.Receive<ChatTypingStatusUpdated>().Subscribe(args => FetchChannels()).AddTo(this);
+            MessageBroker.Default.Receive<ChatReadReceiptUpdated>().Subscribe(args => FetchChannels()).AddTo(this);
+            MessageBroker.Default.Receive<ChatChannelPropertiesChanged>().Subscribe(args => FetchChannels()).AddTo(this);
         }
 
         private void OnApplicationFocus(bool focus)

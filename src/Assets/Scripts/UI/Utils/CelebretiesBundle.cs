@@ -43,10 +43,12 @@ namespace Assets.Scripts.UI.Utils {
             {
                 ImageService.GetImage(bundle.ImageUrl).Then(cachedImage =>
                 {
-                    backgroundImage.texture = cachedImage;
-                    // The downloaded texture is saved on the model so later Init calls use it
-                    // without loading again.
-                    BundleModel.Image = cachedImage;
+                    // A tile initialised with another bundle meanwhile keeps that bundle's image.
+                    if (BundleModel == bundle)
+                        backgroundImage.texture = cachedImage;
+                    // The downloaded texture is saved on its own bundle's model so later Init
+                    // calls use it without loading again.
+                    bundle.Image = cachedImage;
                 });
             }
         }

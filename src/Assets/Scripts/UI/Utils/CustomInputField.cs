@@ -43,17 +43,21 @@ namespace Assets.Scripts.UI.Utils {
             InputField.OnSelectionChanged.AddListener(AvoidKeyboradOverlapping);
             InputField.OnEndEdit.AddListener(ValidateInputValue);
             // Saves the latest keyboard height reported, which MoveInput uses.
-            AdvancedInputFieldPlugin.NativeKeyboardManager.AddKeyboardHeightChangedListener(height => {
-                keyboardHeightWhenVisible = height;
-            });
+            AdvancedInputFieldPlugin.NativeKeyboardManager.AddKeyboardHeightChangedListener(OnKeyboardHeightChanged);
             // Text counts as valid until the first validation.
             IsTextValid = true;
+        }
+
+        private void OnKeyboardHeightChanged(int height)
+        {
+            keyboardHeightWhenVisible = height;
         }
 
         private void OnDestroy()
         {
             InputField.OnSelectionChanged.RemoveAllListeners();
             InputField.OnEndEdit.RemoveAllListeners();
+            AdvancedInputFieldPlugin.NativeKeyboardManager.RemoveKeyboardHeightChangedListener(OnKeyboardHeightChanged);
         }
 
         private void ValidateInputValue(string value, EndEditReason reason = EndEditReason.NativeCallback)
@@ -87,6 +91,10 @@ namespace Assets.Scripts.UI.Utils {
             // Avoiding the keyboard needs both references and the flag set.
             if (parentScrollRect == null || parentScrollRectContentLayoutGroup == null || !isShouldAvoid)
                 return;
+
+            // An earlier MoveInput still waiting or adjusting stops here, so it adds no padding
+            // after the padding is restored.
+            StopAllCoroutines();
 
             if (isSelected)
             {

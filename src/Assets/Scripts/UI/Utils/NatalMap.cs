@@ -364,10 +364,9 @@ namespace Assets.Scripts.UI.Utils
         {
             int cnt = 0;
             yield return new WaitForSeconds(startDelay);
-            // An endless loop that only ResetMap or StopAllCoroutines ends. If no relations were
-            // painted, the modulo divides by zero. A destroyed (null) relation makes cnt stop
-            // advancing and the loop spin without yielding.
-            while (true)
+            // A loop that only ResetMap, StopAllCoroutines or an empty relation list ends. A
+            // destroyed (null) relation makes cnt stop advancing and the loop spin without yielding.
+            while (paintedRelations.Count > 0)
             {
                 PlanetRelation relation = paintedRelations[cnt % paintedRelations.Count];
                 if (relation != null)

@@ -205,10 +205,14 @@ namespace Assets.Scripts.Common.Services.API
 
             // The server's error body arrives in ex.Message and is parsed as
             // EmailPasswordFailureResponse. If that body is not JSON, the parse throws inside
-            // Catch and no message is published.
+            // Catch and no message is published. Either way the returned promise is rejected.
             return this.PostJSON<AuthResponse>(_tokenUrl, emailSignInRequest)
                 .Then(authInfo => SaveAuthenticationInfo(authInfo))
-                .Catch(ex => MessageBroker.Default.Publish(new WrongCredentialsMessage(JsonConvert.DeserializeObject<EmailPasswordFailureResponse>(ex.Message))));
+                .Catch(ex =>
+                {
+                    MessageBroker.Default.Publish(new WrongCredentialsMessage(JsonConvert.DeserializeObject<EmailPasswordFailureResponse>(ex.Message)));
+                    throw ex;
+                });
         }
 
         public IPromise SignInWithEmail(string email, string password)
@@ -376,7 +380,11 @@ namespace Assets.Scripts.Common.Services.API
             RefreshToken()
             .Then(() => this.Get<BaseResponse<MatchingWithUserModel>>(string.IsNullOrEmpty(url) ? MATCHINGS_URL : url))
             .Then(res => promise.Resolve(res))
-            .Catch(ErrorCatched);
+            .Catch(ex =>
+            {
+                ErrorCatched(ex);
+                promise.Reject(ex);
+            });
 
             return promise;
         }
@@ -388,7 +396,11 @@ namespace Assets.Scripts.Common.Services.API
             RefreshToken()
             .Then(() => this.Get<BaseResponse<PersonModel>>(string.Format(_celebByIdUrl, id)))
             .Then(res => promise.Resolve(res.Results))
-            .Catch(ErrorCatched);
+            .Catch(ex =>
+            {
+                ErrorCatched(ex);
+                promise.Reject(ex);
+            });
 
             return promise;
         }
@@ -494,7 +506,11 @@ namespace Assets.Scripts.Common.Services.API
             RefreshToken()
             .Then(() => this.Get<BaseResponse<MatchingWithCelebretyModel>>(string.Format(_celebBundlesMatchingResultByPackageUrl, bundleId)))
             .Then(res => promise.Resolve(res.Results))
-            .Catch(ErrorCatched);
+            .Catch(ex =>
+            {
+                ErrorCatched(ex);
+                promise.Reject(ex);
+            });
 
             return promise;
         }
@@ -713,8 +729,9 @@ namespace Assets.Scripts.Common.Services.API
             for (var maxWait = 15; Input.location.status == LocationServiceStatus.Initializing && maxWait > 0; --maxWait)
                 yield return new WaitForSeconds(1);
 
-            // Coordinates are sent as "latitude:longitude", for example "52.5:13.4".
-            promise.Resolve($"{Input.location.lastData.latitude}:{Input.location.lastData.longitude}");
+            // Coordinates are sent as "latitude:longitude", for example "52.5:13.4", whatever the
+            // device's culture.
+            promise.Resolve(FormattableString.Invariant($"{Input.location.lastData.latitude}:{Input.location.lastData.longitude}"));
 
             Input.location.Stop();
 

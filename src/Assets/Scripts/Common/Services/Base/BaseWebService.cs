@@ -148,7 +148,10 @@ namespace Assets.Scripts.Common.Services.Base
 			}
 			yield return request.SendWebRequest();
 			LogRequestResult(request);
-			HandleRequestError(request, promise.Reject);
+			if (HandleRequestError(request, promise.Reject))
+			{
+				yield break;
+			}
 			// The meta tag is removed before parsing because JSON deserialization would fail on
 			// it.
 			var json = request.downloadHandler.text.Replace("<meta charset=utf-8>", string.Empty);
@@ -170,11 +173,17 @@ namespace Assets.Scripts.Common.Services.Base
 			}
 			yield return request.SendWebRequest();
 			LogRequestResult(request);
-			HandleRequestError(request, promise.Reject);
+			if (HandleRequestError(request, promise.Reject))
+			{
+				yield break;
+			}
 			promise.Resolve();
 		}
 		
-		private void HandleRequestError(UnityWebRequest request, Action<Exception> rejectAction)
+		/// <summary>
+		/// Rejects through rejectAction when the request failed, and tells whether it did.
+		/// </summary>
+		private bool HandleRequestError(UnityWebRequest request, Action<Exception> rejectAction)
 		{
 			if (request.isNetworkError)
 			{
@@ -192,6 +201,15 @@ namespace Assets.Scripts.Common.Services.Base
 			{
 				rejectAction(new Exception("Sorry. Server is unavailable now. Please try again later"));
 			}
+			else if (request.isHttpError)
+			{
+				rejectAction(new Exception(request.downloadHandler.text));
+			}
+			else
+			{
+				return false;
+			}
+			return true;
 		}
 
 		private WWWForm GetDataAsWWWForm(object obj)
@@ -207,7 +225,8 @@ namespace Assets.Scripts.Common.Services.Base
 				var data = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonForm);
 				foreach (var item in data)
 				{
-					form.AddField(item.Key, item.Value);
+					// A null property goes out as an empty field, since AddField throws on null.
+					form.AddField(item.Key, item.Value ?? string.Empty);
 				}
 			}
 

@@ -243,7 +243,7 @@ namespace Assets.Scripts.Common.Services.ChatService
                         promise.Resolve();
                         break;
                     case SendBirdClient.ConnectionState.CLOSED:
-                        this.Connect().Then(() => { promise.Resolve(); });
+                        this.Connect().Then(() => { promise.Resolve(); }).Catch(promise.Reject);
                         break;
                 }
             }
@@ -256,9 +256,13 @@ namespace Assets.Scripts.Common.Services.ChatService
         IEnumerator WaitWhileConnecting(Promise promise)
         {
             yield return new WaitWhile(() =>
-                SendBirdClient.GetConnectionState() != SendBirdClient.ConnectionState.OPEN);
+                SendBirdClient.GetConnectionState() == SendBirdClient.ConnectionState.CONNECTING);
 
-            promise.Resolve();
+            // A connection attempt that ends closed rejects, so callers hear of the failure.
+            if (SendBirdClient.GetConnectionState() == SendBirdClient.ConnectionState.OPEN)
+                promise.Resolve();
+            else
+                promise.Reject(new System.Exception("Connection to the chat server failed."));
         }
     }
 }

@@ -19,14 +19,16 @@ namespace Assets.Scripts.Common.Services.Google
         {
             var promise = new Promise<GeocodingResult>();
 
-            ObservableWWW.Get($"{geocodingApiUrl}/json?latlng={latitude},{longtitude}&result_type={GeocodingResultTypes.locality}&key={geocodingApiKey}")
+            // The coordinates are written with a dot whatever the device's culture.
+            ObservableWWW.Get(System.FormattableString.Invariant($"{geocodingApiUrl}/json?latlng={latitude},{longtitude}&result_type={GeocodingResultTypes.locality}&key={geocodingApiKey}"))
             .Subscribe(
                 response =>
                 {
                     var res = JsonConvert.DeserializeObject<GeocodingResponse>(response);
                     var place = res.Results.LastOrDefault();
                     promise.Resolve(place != null ? place : new GeocodingResult());
-                });
+                },
+                ex => promise.Reject(ex));
 
             return promise;
         }
@@ -41,7 +43,8 @@ namespace Assets.Scripts.Common.Services.Google
                 {
                     var res = JsonConvert.DeserializeObject<GeocodingResponse>(response);
                     promise.Resolve(res.Result);
-                });
+                },
+                ex => promise.Reject(ex));
 
             return promise;
         }
@@ -50,13 +53,14 @@ namespace Assets.Scripts.Common.Services.Google
         {
             var promise = new Promise<System.Collections.Generic.List<AutocompletePrediction>>();
 
-            ObservableWWW.Get($"{autocompleteApiUrl}/json?input={input}&types=(cities)&key={placesApiKey}")
+            ObservableWWW.Get($"{autocompleteApiUrl}/json?input={System.Uri.EscapeDataString(input)}&types=(cities)&key={placesApiKey}")
             .Subscribe(
                 response =>
                 {
                     var res = JsonConvert.DeserializeObject<AutocompleteResponse>(response);
                     promise.Resolve(res.Predictions);
-                });
+                },
+                ex => promise.Reject(ex));
 
             return promise;
         }

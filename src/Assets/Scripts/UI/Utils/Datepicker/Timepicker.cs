@@ -59,9 +59,9 @@ namespace Assets.Scripts.UI.Utils.Datepicker
 
         public override void SetValues(DateTime dt)
         {
-            // Hours up to 12 stay as they are and map to the first item; 13 to 23 subtract 12 and
-            // map to the second item, e.g. 15:40 becomes 3, 40, second item.
-            var amPmModifier = dt.Hour <= 12 ? 0 : 1;
+            // Hours before 12 stay as they are and map to the first item; 12 to 23 subtract 12 and
+            // map to the second item, e.g. 15:40 becomes 3, 40, second item, and noon 0, PM.
+            var amPmModifier = dt.Hour < 12 ? 0 : 1;
             // First throws when no item matches, e.g. hour 0 unless the hour list contains 0.
             hour = hourItems.First(x => x.Value == dt.Hour - (12 * amPmModifier));
             minutes = minuteItems.First(x => x.Value == dt.Minute);

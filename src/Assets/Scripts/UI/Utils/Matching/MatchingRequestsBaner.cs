@@ -36,7 +36,7 @@ namespace Assets.Scripts.UI.Utils.Matching {
             }
 
             // Only the first three requests get avatars. The avatars array needs three entries,
-            // and unused slots keep their current state.
+            // and unused slots are hidden.
             for (var i = 0; i < 3; i++) {
                 if (requests.Count > i) {
                     var matchingModel = requests[i];
@@ -44,6 +44,9 @@ namespace Assets.Scripts.UI.Utils.Matching {
                     avatar.gameObject.SetActive(true);
 
                     avatar.Init(matchingModel.Person.AvatarUrl, matchingModel.Person.Initials);
+                }
+                else {
+                    this.avatars[i].gameObject.SetActive(false);
                 }
             }
 

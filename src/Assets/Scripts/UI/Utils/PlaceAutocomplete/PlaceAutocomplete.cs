@@ -244,9 +244,9 @@ namespace Assets.Scripts.UI.Utils.PlaceAutocomplete {
                 maxWait--;
             }
 
-            // A service still initializing after the wait is treated like a failure, and it is
-            // stopped in both cases.
-            if (Input.location.status == LocationServiceStatus.Failed || Input.location.status == LocationServiceStatus.Initializing) {
+            // A service still initializing after the wait, or one that never started because
+            // location is off, is treated like a failure, and it is stopped in each case.
+            if (Input.location.status == LocationServiceStatus.Failed || Input.location.status == LocationServiceStatus.Initializing || Input.location.status == LocationServiceStatus.Stopped) {
                 ToastManager.Instance.ShowToast(LocalizationService.Instance.GetTextByKey("LocationServiceDisabledMessage"));
                 Input.location.Stop();
                 yield break;

@@ -20,8 +20,8 @@ namespace Assets.Scripts.Common.Services.API.Models
         public string FullName => FirstName + " " + LastName;
         /// <summary>
         /// The leading "" makes this string concatenation; char + char would add the two as
-        /// numbers. A missing last name leaves a trailing space.
+        /// numbers. A missing first or last name leaves a space in its place.
         /// </summary>
-        public string Initials => "" + FirstName[0] + (LastName != null && LastName != "" ? LastName[0] : ' ');
+        public string Initials => "" + (!string.IsNullOrEmpty(FirstName) ? FirstName[0] : ' ') + (LastName != null && LastName != "" ? LastName[0] : ' ');
     }
 }

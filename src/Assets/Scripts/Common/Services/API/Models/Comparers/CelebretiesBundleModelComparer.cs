@@ -22,10 +22,8 @@ namespace Assets.Scripts.Common.Services.API.Models.Comparers
 
         public int GetHashCode(CelebretiesBundleModel obj)
         {
-            int hashCode = obj.Name == null ? 0 : obj.Name.GetHashCode();
-            int hashId = obj.Id.GetHashCode();
-
-            return hashCode ^ hashId;
+            // Only the Id goes in, as in Equals, so equal bundles hash alike.
+            return obj.Id.GetHashCode();
         }
     }
 }
