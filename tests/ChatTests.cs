@@ -72,8 +72,26 @@ public class ChatTests
             app.Until(() => Listed("Hal"), "the men aged 22-30 in France");
             Assert.False(Listed("Ivy") || Listed("Jon") || Listed("Kim"));
 
-            app.Find("findFriendsScreen/gendersDropdown").GetComponent<Dropdown>().value = 1;
+            // Ages 25-40 applied; the panel opened again, changed and left by a tap outside keeps them.
+            app.Do("toggle findFriendsScreen/ageFilterPanelToggle");
+            var ages = app.Find("findFriendsScreen/agesRangeSlider").GetComponent<RangeSlider>();
+            ages.SelectedMaxValue = 40;
+            ages.SelectedMinValue = 25;
+            app.Do("click findFriendsScreen/applyAgeFilterButton");
+            app.Do("toggle findFriendsScreen/ageFilterPanelToggle");
+            ages.SelectedMinValue = 30;
+            app.Do("click findFriendsScreen/ageFilterPanelBlocker");
+            Assert.Equal("Age: 25 - 40", app.Text("findFriendsScreen/agesLabel"));
+            app.Until(() => Listed("Hal") && !app.Shown("findFriendsScreen/spinner"), "the men aged 25-40");
+
+            var genders = app.Find("findFriendsScreen/gendersDropdown").GetComponent<Dropdown>();
+            genders.value = 1;
             app.Until(() => Listed("Ivy") && !Listed("Hal"), "the women");
+            // A change of mind while the men load: the list follows the last choice.
+            genders.value = 0;
+            genders.value = 1;
+            app.Until(() => !app.Shown("findFriendsScreen/spinner"), "the list");
+            Assert.True(Listed("Ivy") && !Listed("Hal"));
 
             app.Find("findFriendsScreen/gendersDropdown").GetComponent<Dropdown>().value = 0;
             app.Until(() => Listed("Hal"), "the men again");
@@ -152,11 +170,15 @@ public class ChatTests
         {
             var (friend, channel) = OpenChatWith(app, "Mia", 2002);
             for (var i = 1; i <= 15; i++) ChatServer.SendAs(friend, channel, "message " + i);
+            // She now goes by one letter, which her row and the conversation's avatar show whole.
+            ChatServer.UpdateUserInfoAs(friend, "M", "");
 
             MatchTests.OpenTab(app, 2);
             app.Until(() => app.Shown("chatScreen/channelsContainer") && app.Find("chatScreen/channelsContainer").GetComponentsInChildren<ChannelsListItem>().Length == 1, "the channel row");
+            app.Until(() => app.Text("chatScreen/channelsContainer/channelsListItem(Clone)/channelNameLabel") == "M", "the one-letter name");
             app.Do("click chatScreen/channelsContainer/channelsListItem(Clone)/clickHandler");
             app.UntilScreen("ChannelScreen");
+            app.Until(() => app.Text("channelScreen/avatar/initialsLabel") == "M", "the one-letter initials");
             ChatTextMessage[] Messages() => app.Find("channelScreen/messagesContainer").GetComponentsInChildren<ChatTextMessage>();
             app.Until(() => Messages().Length == 10, "the newest page");
             var scroll = app.Find("channelScreen/messagesScroll").GetComponent<CustomScrollRect>();

@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Scripts.Common;
 using Assets.Scripts.Common.Services.API;
 using Newtonsoft.Json.Linq;
+using UniRx;
 using UnityEngine;
 using Xunit;
 
@@ -58,6 +59,8 @@ public class EntryTests
         app.Do("call userBirtdateScreen UserBirtdateScreen.Next_Click");
         app.UntilScreen("UserSignScreen");
         Assert.Equal("Taurus", app.Text("userSignScreen/signNameLabel"));
+        // Next before the screen's own three seconds are up: it goes on once.
+        app.Do("call userSignScreen UserSignScreen.Next_Click");
         app.UntilScreen("UserBirthtimeScreen");
         app.Do("call userBirthtimeScreen UserBirthtimeScreen.Next_Click true");
         app.UntilScreen("UserBirthPlaceScreen");
@@ -118,8 +121,21 @@ public class EntryTests
             app.UntilScreen("LoginScreen");
             app.Do("type logInScreen/emailInput " + email);
             app.Do("type logInScreen/passwordInput wrongpass");
-            app.Do("call logInScreen LoginScreen.Confirm_Click");
-            app.Until(() => app.Text("logInScreen/emailInput/validationErrorLabel") == "Invalid credentials given.", "the login error");
+            // The refused login goes no further (no profile is asked for) and its request ends cleanly.
+            var errors = new System.Collections.Generic.List<Exception>();
+            APIService.Instance.ErrorCatched += errors.Add;
+            var log = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                app.Do("call logInScreen LoginScreen.Confirm_Click");
+                app.Until(() => app.Text("logInScreen/emailInput/validationErrorLabel") == "Invalid credentials given.", "the login error");
+                app.Step(10);
+            }
+            finally { Console.SetError(stderr); }
+            Assert.Empty(errors);
+            Assert.DoesNotContain("Exception", log.ToString());
             app.Do("type logInScreen/passwordInput secret123");
             app.Do("call logInScreen LoginScreen.Confirm_Click");
             app.UntilScreen("UserNameScreen");
@@ -168,7 +184,10 @@ public class EntryTests
         {
             var downbar = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.Downbar>();
             Assert.NotEqual(Assets.Scripts.UI.Utils.Enums.ScreenStates.Visible, downbar.CurrentState);
+            var shown = new System.Collections.Generic.List<Type>();
+            MessageBroker.Default.Receive<Assets.Scripts.Common.Messages.CurrentScreenMessage>().Subscribe(m => shown.Add(m.Payload));
             OnboardStepByStep(app, NewEmail());
+            Assert.Single(shown, typeof(Assets.Scripts.UI.UserBirthtimeScreen));
             // The down bar follows the screens: hidden during onboarding, shown on the dashboard.
             Assert.Equal(Assets.Scripts.UI.Utils.Enums.ScreenStates.Visible, downbar.CurrentState);
             var profile = SharedContent.Instance.UserProfile;

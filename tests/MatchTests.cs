@@ -83,6 +83,35 @@ public class MatchTests
     }
 
     [Fact]
+    public void ListsLetGoOfTheirSpinnerWhenTheNetworkIsDown()
+    {
+        using (var app = Dashboard())
+        {
+            OpenTab(app, 3);
+            app.Until(() => app.Find("celebretiesScreen").GetComponentsInChildren<CelebretiesBundle>().Length == 2, "the bundles");
+            var online = Environment.GetEnvironmentVariable("UNITY_HOST_MAP");
+            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "backend.example=http://127.0.0.1:1");
+            try
+            {
+                app.Find("celebretiesScreen").GetComponentsInChildren<CelebretiesBundle>().First().GetComponent<Button>().OnPointerClick(null);
+                app.Until(() => app.Shown("bundleDetailsPopup"), "the bundle's members");
+                app.Until(() => !app.Shown("bundleDetailsPopup/spinner"), "the members' failure");
+                app.Do("call bundleDetailsPopup BundleDetailsPopup.Close");
+
+                OpenTab(app, 0);
+                app.UntilScreen("MatchingScreen");
+                app.Until(() => !app.Shown("matchingScreen/spinner"), "the matches' failure");
+
+                app.Do("call matchingScreen MatchingScreen.InviteFriends_Click");
+                app.UntilScreen("FindFriendsScreen");
+                app.Until(() => !app.Shown("findFriendsScreen/spinner"), "the countries' failure");
+                Assert.Contains("Something went wrong. Please try again.", app.Toasts);
+            }
+            finally { Environment.SetEnvironmentVariable("UNITY_HOST_MAP", online); }
+        }
+    }
+
+    [Fact]
     public void AMatchOpensItsSynastryAndCanBeRemoved()
     {
         using (var app = Dashboard())

@@ -51,6 +51,27 @@ public class ProfileTests
             app.Do("click userProfileScreen/editProfileButton");
             app.UntilScreen("EditUserProfileScreen");
             app.Until(() => app.Input("editUserProfileScreen/placeInputField") == "Paris, France", "the stored place");
+            // Born at noon (the time left unknown): the afternoon's half of the day.
+            Assert.Equal("PM", app.Text("editUserProfileScreen/amPmLabel"));
+
+            // The location button, with location off, says so and keeps the place; then located in
+            // Berlin, on a device whose culture writes decimal commas.
+            app.Do("click editUserProfileScreen/locationButton");
+            app.Until(() => app.Toasts.Contains("Location service is disabled"), "the location-off message");
+            Assert.Equal("Paris, France", app.Input("editUserProfileScreen/placeInputField"));
+            System.Environment.SetEnvironmentVariable("UNITY_LOCATION", "52.5,13.4");
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                app.Do("click editUserProfileScreen/locationButton");
+                app.Until(() => app.Input("editUserProfileScreen/placeInputField") == "Berlin, Germany", "the located place");
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                System.Environment.SetEnvironmentVariable("UNITY_LOCATION", null);
+            }
             app.Do("type editUserProfileScreen/firstNameInput Anna");
             app.Do("toggle editUserProfileScreen/maleToggle");
             EntryTests.PickPlace(app, "editUserProfileScreen", "Mum", "Mumbai, India");

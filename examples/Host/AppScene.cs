@@ -74,6 +74,11 @@ public static class AppScene
             Field<UnityEngine.UI.Slider>(aspect, "scoreSlider").maxValue = 100;
             Field<UnityEngine.UI.Text>(aspect, "scoreLabel").text = "0%";
         }
+        // A list's load-more label sits in the list, after its items.
+        foreach (var list in new Component[] { canvas.GetComponentsInChildren<BundleDetailsPopup>(true).Single(), canvas.GetComponentsInChildren<MatchedCelebsListScreen>(true).Single() })
+        {
+            Field<UnityEngine.UI.Text>(list, "scrollLabel").transform.SetParent(Field<RectTransform>(list, list is BundleDetailsPopup ? "itemsContainer" : "container"), false);
+        }
         // Find friends' genders, in the order of the API's gender numbers (option 0 is gender 1).
         Field<UnityEngine.UI.Dropdown>(canvas.GetComponentsInChildren<FindFriendsScreen>(true).Single(), "gendersDropdown").options
             .AddRange(new[] { UserGender.Male, UserGender.Female }.Select(g => new UnityEngine.UI.Dropdown.OptionData(g.ToString())));

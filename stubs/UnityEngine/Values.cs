@@ -385,8 +385,14 @@ namespace UnityEngine
 
         public void Start() => Start(10, 10);
 
+        /// <summary>With location off (UNITY_LOCATION unset) the service does not start: it stays Stopped, with no fix.</summary>
         public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters)
         {
+            if (!isEnabledByUser)
+            {
+                lastData = default(LocationInfo);
+                return;
+            }
             var parts = Environment.GetEnvironmentVariable("UNITY_LOCATION")?.Split(',');
             if (parts != null && parts.Length == 2 &&
                 float.TryParse(parts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var lat) &&

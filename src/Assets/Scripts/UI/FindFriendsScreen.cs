@@ -155,7 +155,7 @@ namespace Assets.Scripts.UI
                 .Catch(e =>
                 {
                     spinner.SetActive(false);
-                    ToastManager.Instance.ShowToast(e.Message);
+                    ToastManager.Instance.ShowToast(LocalizationService.Instance.GetTextByKey("UnexpectedError"));
                 });
             
             base.OnNavigationComplete();
@@ -202,7 +202,7 @@ namespace Assets.Scripts.UI
                         spinner.SetActive(false);
                         pullToRefresh.OnRefreshComplete();
                         fetching = false;
-                        ToastManager.Instance.ShowToast(e.Message);
+                        ToastManager.Instance.ShowToast(LocalizationService.Instance.GetTextByKey("UnexpectedError"));
                     });
         }
 
