@@ -11,7 +11,6 @@ using Assets.Scripts.UI.Utils;
 using Assets.Scripts.UI.Utils.Extensions;
 using Assets.Scripts.UI.Utils.Matching;
 using DG.Tweening;
-using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

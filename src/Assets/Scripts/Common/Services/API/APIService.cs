@@ -380,11 +380,7 @@ namespace Assets.Scripts.Common.Services.API
             RefreshToken()
             .Then(() => this.Get<BaseResponse<MatchingWithUserModel>>(string.IsNullOrEmpty(url) ? MATCHINGS_URL : url))
             .Then(res => promise.Resolve(res))
-            .Catch(ex =>
-            {
-                ErrorCatched(ex);
-                promise.Reject(ex);
-            });
+            .Catch(ReportAndReject(promise));
 
             return promise;
         }
@@ -396,11 +392,7 @@ namespace Assets.Scripts.Common.Services.API
             RefreshToken()
             .Then(() => this.Get<BaseResponse<PersonModel>>(string.Format(_celebByIdUrl, id)))
             .Then(res => promise.Resolve(res.Results))
-            .Catch(ex =>
-            {
-                ErrorCatched(ex);
-                promise.Reject(ex);
-            });
+            .Catch(ReportAndReject(promise));
 
             return promise;
         }
@@ -506,11 +498,7 @@ namespace Assets.Scripts.Common.Services.API
             RefreshToken()
             .Then(() => this.Get<BaseResponse<MatchingWithCelebretyModel>>(string.Format(_celebBundlesMatchingResultByPackageUrl, bundleId)))
             .Then(res => promise.Resolve(res.Results))
-            .Catch(ex =>
-            {
-                ErrorCatched(ex);
-                promise.Reject(ex);
-            });
+            .Catch(ReportAndReject(promise));
 
             return promise;
         }
@@ -573,6 +561,16 @@ namespace Assets.Scripts.Common.Services.API
             .Then(() => this.Get<BaseResponse<CountriesModel>>(_usersCountriesUrl))
             .Then(resp => resp.Results.Where(x => x.Country != null).ToList());
         }
+
+        /// <summary>
+        /// A failure goes to ErrorCatched, as in the other requests, and also rejects the promise
+        /// the caller waits on.
+        /// </summary>
+        private Action<Exception> ReportAndReject(IRejectable promise) => ex =>
+        {
+            ErrorCatched(ex);
+            promise.Reject(ex);
+        };
 
         public IPromise RefreshToken()
         {
