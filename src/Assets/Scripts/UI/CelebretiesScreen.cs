@@ -40,7 +40,7 @@ namespace Assets.Scripts.UI
             // Both requests must succeed before the list is built. If either one fails, only a
             // toast is shown.
             Promise<List<CelebretiesBundleModel>>.All(
-                APIService.Instance.GetСelebretiesBundles(),
+                APIService.Instance.GetCelebretiesBundles(),
                 APIService.Instance.GetMatchedBundles()
             ).Then
             (

@@ -272,7 +272,7 @@ namespace Assets.Scripts.UI
                 celebretiesBannerScroll.transform.SetAsLastSibling();
 
                 Promise<List<CelebretiesBundleModel>>.All(
-                    APIService.Instance.GetСelebretiesBundles(),
+                    APIService.Instance.GetCelebretiesBundles(),
                     APIService.Instance.GetMatchedBundles())
                     .Then(lists =>
                 {

@@ -333,11 +333,7 @@ namespace Assets.Scripts.Common.Services.API
             return promise;
         }
 
-        /// <summary>
-        /// The "С" in this method name is a Cyrillic letter, so callers have to match that exact
-        /// identifier.
-        /// </summary>
-        public IPromise<List<CelebretiesBundleModel>> GetСelebretiesBundles()
+        public IPromise<List<CelebretiesBundleModel>> GetCelebretiesBundles()
         {
             var promise = new Promise<List<CelebretiesBundleModel>>();
 
