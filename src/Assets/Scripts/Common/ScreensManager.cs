@@ -143,7 +143,7 @@ namespace Assets.Scripts.Common
 
             // authInfo is written elsewhere on login. Without it the user starts at sign-up. With
             // it the token is refreshed and the profile reloaded before routing.
-            if (!PlayerPrefs.HasKey("authInfo"))
+            if (!PlayerPrefs.HasKey(AppStrings.AUTH_INFO_KEY))
             {
                 // isRev true shows sign-up as the first screen. Its exact effect depends on
                 // Navigator.
@@ -167,7 +167,7 @@ namespace Assets.Scripts.Common
                     APIService.Instance.AuthenticateWithFacebook(res, isSuccess)
                               .Then(() =>
                               {
-                                  var log = new AnalyticLog() { Key = "registration" };
+                                  var log = new AnalyticLog() { Key = AppStrings.REGISTRATION_EVENT_KEY };
                                   log.Parameters.Add("provider", "facebook");
                                   MessageBroker.Default.Publish(new AnalyticLogMessage(log));
 
@@ -219,10 +219,10 @@ namespace Assets.Scripts.Common
 
             // first_open is a marker key whose value is unused. Only its presence stops the
             // first-open event from firing again.
-            if (!PlayerPrefs.HasKey("first_open"))
+            if (!PlayerPrefs.HasKey(AppStrings.FIRST_OPEN_EVENT_KEY))
             {
                 MessageBroker.Default.Publish(new TrackFirtsOpenMessage());
-                PlayerPrefs.SetString("first_open", string.Empty);
+                PlayerPrefs.SetString(AppStrings.FIRST_OPEN_EVENT_KEY, string.Empty);
             }
         }
         #endregion
@@ -348,7 +348,7 @@ namespace Assets.Scripts.Common
                     // onFail callbacks to call after the purchase or the cancel.
                     CheckSubscription(onSuccess, () =>
                     {
-                        MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = "sub_2nd_type" }));
+                        MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = AppStrings.SUBSCRIBE_ADDED_SECOND_PERSON_DATA_DURING_REGISTRATION_EVENT_KEY }));
                         buySubscriptionScreen.Init(LocalizationService.Instance.GetTextByKey("BuySubscription_CancelationMessage"), onSuccess, onFail);
                     });
                 });
@@ -374,7 +374,7 @@ namespace Assets.Scripts.Common
                 // A token error is ignored when no LastScreen is stored or the user is already on
                 // the login screen. This prevents a logout loop during the first token refresh on
                 // start.
-                if (string.IsNullOrEmpty(PlayerPrefs.GetString("LastScreen")) || PlayerPrefs.GetString("LastScreen").Equals(logInScreen.name)) { return; }
+                if (string.IsNullOrEmpty(PlayerPrefs.GetString(AppStrings.LAST_SCREEN_KEY)) || PlayerPrefs.GetString(AppStrings.LAST_SCREEN_KEY).Equals(logInScreen.name)) { return; }
                 Logout();
                 ToastManager.Instance.ShowToast(LocalizationService.Instance.GetTextByKey("Api_AuthFailedMessage"));
             }
@@ -419,7 +419,7 @@ namespace Assets.Scripts.Common
 
             // The fromSignUp key is only ever set and never deleted here, so once a sign-up has
             // happened on this device every later completeness check clears the history.
-            if (PlayerPrefs.HasKey("fromSignUp"))
+            if (PlayerPrefs.HasKey(AppStrings.FROM_SIGN_UP_KEY))
             {
                 Navigator.Instance.ClearHistory();
             }
@@ -454,7 +454,7 @@ namespace Assets.Scripts.Common
                             ShowScreen<UserBirthPlaceScreen>();
                             userBirthPlaceScreen.Init(profile);
                         }
-                        else if (string.IsNullOrEmpty(profile.AvatarUrl) && !PlayerPrefs.HasKey("avatar_skiped"))
+                        else if (string.IsNullOrEmpty(profile.AvatarUrl) && !PlayerPrefs.HasKey(AppStrings.AVATAR_SKIPED_KEY))
                         {
                             ShowScreen<UserPhotoScreen>();
                             userPhotoScreen.Init(profile);
@@ -466,7 +466,7 @@ namespace Assets.Scripts.Common
                             // reset, so it counts every confirmation since launch.
                             if (profileFillStepsPassed >= 3)
                             {
-                                var log = new AnalyticLog() { Key = "add_reg_data" };
+                                var log = new AnalyticLog() { Key = AppStrings.PROFILE_FILLED_EVENT_KEY };
                                 log.Parameters.Add("reg_flow", $"{SharedContent.Instance.UserProfile.RegistrationFlow}");
                                 MessageBroker.Default.Publish(new AnalyticLogMessage(log));
                             }
@@ -502,7 +502,7 @@ namespace Assets.Scripts.Common
                                    {
                                        APIService.Instance.UploadUserAvatar(SharedContent.Instance.UserProfile).Then(pr =>
                                        {
-                                           PlayerPrefs.DeleteKey("avatar_skiped");
+                                           PlayerPrefs.DeleteKey(AppStrings.AVATAR_SKIPED_KEY);
                                            SharedContent.Instance.UserProfile = pr;
                                            ShowScreen<RegistrationV2MidScreen>(false);
                                            ChatService.Instance.UpdateUserInfo();
@@ -587,7 +587,7 @@ namespace Assets.Scripts.Common
                 APIService.Instance.SignInWithEmail(email, pass)
                                    .Then(() =>
                                     {
-                                        var log = new AnalyticLog() { Key = "registration" };
+                                        var log = new AnalyticLog() { Key = AppStrings.REGISTRATION_EVENT_KEY };
                                         log.Parameters.Add("provider", "email_password");
                                         MessageBroker.Default.Publish(new AnalyticLogMessage(log));
                                     })
@@ -597,7 +597,7 @@ namespace Assets.Scripts.Common
                                    {
                                        // This marks that the session came from sign-up, so later
                                        // completeness checks clear the navigation history.
-                                       PlayerPrefs.SetString("fromSignUp", "");
+                                       PlayerPrefs.SetString(AppStrings.FROM_SIGN_UP_KEY, "");
                                        SharedContent.Instance.UserProfile = p;
 
                                        switch (SharedContent.Instance.UserProfile.RegistrationFlow)
@@ -625,7 +625,7 @@ namespace Assets.Scripts.Common
                                                                var avaIm = SharedContent.Instance.UserProfile.AvatarImage;
                                                                APIService.Instance.UploadUserAvatar(SharedContent.Instance.UserProfile).Then(pr =>
                                                                {
-                                                                   PlayerPrefs.DeleteKey("avatar_skiped");
+                                                                   PlayerPrefs.DeleteKey(AppStrings.AVATAR_SKIPED_KEY);
                                                                    SharedContent.Instance.UserProfile = pr;
                                                                    SharedContent.Instance.UserProfile.AvatarImage = avaIm;
                                                                    ShowScreen<RegistrationV2MidScreen>(false);
@@ -713,7 +713,7 @@ namespace Assets.Scripts.Common
         {
             userPhotoScreen.SkipAction = () =>
             {
-                PlayerPrefs.SetString("avatar_skiped", "");
+                PlayerPrefs.SetString(AppStrings.AVATAR_SKIPED_KEY, "");
                 CheckUserProfileForCompleteness(SharedContent.Instance.UserProfile);
             };
             userPhotoScreen.ConfirmAction = profile =>
@@ -838,7 +838,7 @@ namespace Assets.Scripts.Common
                                                                                                             {
                                                                                                                 APIService.Instance.UploadUserAvatar(profile).Then(pr =>
                                                                                                                     {
-                                                                                                                        PlayerPrefs.DeleteKey("avatar_skiped");
+                                                                                                                        PlayerPrefs.DeleteKey(AppStrings.AVATAR_SKIPED_KEY);
                                                                                                                         SharedContent.Instance.UserProfile.AvatarUrl = pr.AvatarUrl;
                                                                                                                         Navigator.Instance.GoBack();
                                                                                                                         ChatService.Instance.UpdateUserInfo();
@@ -868,7 +868,7 @@ namespace Assets.Scripts.Common
                     buySubscriptionScreen.Init(LocalizationService.Instance.GetTextByKey("BuySubscription_CancelationMessage4"), buySubscriptionScreen.Hide, buySubscriptionScreen.Hide, hasSubscription);
 
                     //log AnalyticsManager shows subscriptions dialog
-                    MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = "sub_settings" }));
+                    MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = AppStrings.SUBSCRIBE_IN_SETTINGS_EVENT_KEY }));
                 }
 
                 CheckSubscription(() => showScreen(true), () => showScreen(false));
@@ -885,10 +885,10 @@ namespace Assets.Scripts.Common
         /// </summary>
         private void Logout()
         {
-            PlayerPrefs.DeleteKey("authInfo");
-            PlayerPrefs.DeleteKey("AF_OPEN_ATTRIBUTION_DATA_KEY");
-            PlayerPrefs.DeleteKey("avatar_skiped");
-            PlayerPrefs.DeleteKey("LastScreen");
+            PlayerPrefs.DeleteKey(AppStrings.AUTH_INFO_KEY);
+            PlayerPrefs.DeleteKey(AppStrings.AF_OPEN_ATTRIBUTION_DATA_KEY);
+            PlayerPrefs.DeleteKey(AppStrings.AVATAR_SKIPED_KEY);
+            PlayerPrefs.DeleteKey(AppStrings.LAST_SCREEN_KEY);
             StopAllCoroutines();
             APIService.Instance.ClearQueue();
             Navigator.Instance.ClearHistory();
@@ -944,7 +944,7 @@ namespace Assets.Scripts.Common
 
                     CheckSubscription(onSuccess, () =>
                     {
-                        MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = "sub_addpersonaldata" }));
+                        MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = AppStrings.ADDED_PERSON_MANUALLY_EVENT_KEY }));
                         buySubscriptionScreen.Init(LocalizationService.Instance.GetTextByKey("BuySubscription_CancelationMessage3"), onSuccess, onFail);
                     });
                 }, withBackButton: true);
@@ -996,7 +996,7 @@ namespace Assets.Scripts.Common
         {
             NativeShare.Instance.ShareText(LocalizationService.Instance.GetTextByKey("InviteFriends_Subject"), LocalizationService.Instance.GetTextByKey("InviteFriends_Message") + "\n" + SharedContent.Instance.UserProfile.InviteUrl);
             // log AnalyticsManager share a link
-            MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = "invite_friend" }));
+            MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = AppStrings.INVITE_FRIEND_EVENT_KEY }));
         }
 
         private void MatchingRequestsPopupSetup()
@@ -1081,7 +1081,7 @@ namespace Assets.Scripts.Common
                 
                 if(bundle.Price > 0)
                 {
-                    MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = "active_puck_matching" }));
+                    MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = AppStrings.PAYED_BUNDLE_MATCHED_EVENT_KEY }));
                     void onSuccess()
                     {
                         
@@ -1095,13 +1095,13 @@ namespace Assets.Scripts.Common
 
                     CheckSubscription(onSuccess, () =>
                     {
-                        MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = "sub_pack_matchall" }));
+                        MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = AppStrings.PAYED_BUNDLE_SUBSCRIPTION_EVENT_KEY }));
                         buySubscriptionScreen.Init(LocalizationService.Instance.GetTextByKey("BuySubscription_CancelationMessage3"), onSuccess, onFail);
                     });
                 }
                 else 
                 {
-                    MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = "free_puck_matching" }));
+                    MessageBroker.Default.Publish(new AnalyticLogMessage(new AnalyticLog() { Key = AppStrings.FREE_BUNDLE_MATCHED_EVENT_KEY }));
                     buyBundleAction(bundle, celebs);
                 }
             };

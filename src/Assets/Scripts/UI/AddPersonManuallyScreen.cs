@@ -364,7 +364,7 @@ namespace Assets.Scripts.UI
             var timePart = timepicker.PickedTime;
             // The date and time pickers are combined, and seconds are always zero.
             profile.DateOfBirth = new DateTime(datePart.Year, datePart.Month, datePart.Day, timePart.Hours, timePart.Minutes, 0);
-            PlayerPrefs.SetString("avatar_skiped", "");
+            PlayerPrefs.SetString(AppStrings.AVATAR_SKIPED_KEY, "");
             // Next stays disabled after a save until ActivateNextButton hides the spinner and
             // re-enables it.
             nextButton.interactable = false;

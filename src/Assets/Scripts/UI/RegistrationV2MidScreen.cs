@@ -15,7 +15,7 @@ namespace Assets.Scripts.UI
         protected override void OnNavigationComplete()
         {
             // Logged on every arrival at the screen, tagged with the user's registration flow.
-            var al = new AnalyticLog { Key = "add_reg_data" };
+            var al = new AnalyticLog { Key = AppStrings.PROFILE_FILLED_EVENT_KEY };
             al.Parameters.Add("reg_flow", SharedContent.Instance.UserProfile.RegistrationFlow.ToString());
             MessageBroker.Default.Publish(new AnalyticLogMessage(al));
             base.OnNavigationComplete();

@@ -1,3 +1,4 @@
+using Assets.Scripts.Common;
 using Assets.Scripts.Common.Messages;
 using Assets.Scripts.UI.Base;
 using Assets.Scripts.UI.Utils;
@@ -51,10 +52,10 @@ namespace Assets.Scripts.UI
             passwordInput.InputField.SetText(string.Empty);
             if(newState == ScreenStates.Visible)
             {
-                PlayerPrefs.DeleteKey("authInfo");
-                PlayerPrefs.DeleteKey("AF_OPEN_ATTRIBUTION_DATA_KEY");
-                PlayerPrefs.DeleteKey("avatar_skiped");
-                PlayerPrefs.DeleteKey("LastScreen");
+                PlayerPrefs.DeleteKey(AppStrings.AUTH_INFO_KEY);
+                PlayerPrefs.DeleteKey(AppStrings.AF_OPEN_ATTRIBUTION_DATA_KEY);
+                PlayerPrefs.DeleteKey(AppStrings.AVATAR_SKIPED_KEY);
+                PlayerPrefs.DeleteKey(AppStrings.LAST_SCREEN_KEY);
             }
             base.ChangeState(newState, isReverse);
         }

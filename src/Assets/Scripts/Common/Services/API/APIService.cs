@@ -90,8 +90,8 @@ namespace Assets.Scripts.Common.Services.API
                 // The session is read from PlayerPrefs lazily, so a token saved by
                 // SaveAuthenticationInfo still holds after a restart even when AuthInfo is read
                 // before Awake.
-                if (_authInfo == null && PlayerPrefs.HasKey("authInfo"))
-                    _authInfo = JsonConvert.DeserializeObject<AuthResponse>(PlayerPrefs.GetString("authInfo"));
+                if (_authInfo == null && PlayerPrefs.HasKey(AppStrings.AUTH_INFO_KEY))
+                    _authInfo = JsonConvert.DeserializeObject<AuthResponse>(PlayerPrefs.GetString(AppStrings.AUTH_INFO_KEY));
                 return _authInfo;
             }
             set { _authInfo = value; }
@@ -131,14 +131,14 @@ namespace Assets.Scripts.Common.Services.API
             AddHeader("X-DEVICE", $"{SystemInfo.deviceModel} : {SystemInfo.operatingSystem}");
             AddHeader("Accept-Language", "en");
 
-            if (PlayerPrefs.HasKey("authInfo"))
+            if (PlayerPrefs.HasKey(AppStrings.AUTH_INFO_KEY))
             {
-                AuthInfo = JsonConvert.DeserializeObject<AuthResponse>(PlayerPrefs.GetString("authInfo"));
+                AuthInfo = JsonConvert.DeserializeObject<AuthResponse>(PlayerPrefs.GetString(AppStrings.AUTH_INFO_KEY));
                 // A token restored from PlayerPrefs only becomes the Authorization header while it
                 // has not expired. An expired token is left for RefreshToken to replace, because
                 // sending it would only get rejected.
                 if (AuthInfo.ExpireDateUTC > DateTime.UtcNow)
-                    AddHeader("Authorization", AuthInfo.TokenType + " " + AuthInfo.AccessToken);
+                    AddHeader(AppStrings.AUTHORIZATION_HEADER_KEY, AuthInfo.TokenType + " " + AuthInfo.AccessToken);
             }
         }
 
@@ -175,7 +175,7 @@ namespace Assets.Scripts.Common.Services.API
 
                 // The old Authorization header is dropped so an expired or foreign token is not
                 // sent with the token exchange.
-                RemoveHeader("Authorization");
+                RemoveHeader(AppStrings.AUTHORIZATION_HEADER_KEY);
                 // A failed exchange goes only to ErrorCatched. The returned promise then stays
                 // pending and is never rejected, so callers must not wait on it alone.
                 this.Post<AuthResponse>(_fbSignUpUrl, facebookSignInRequest)
@@ -201,7 +201,7 @@ namespace Assets.Scripts.Common.Services.API
                 Password = password,
             };
 
-            RemoveHeader("Authorization");
+            RemoveHeader(AppStrings.AUTHORIZATION_HEADER_KEY);
 
             // The server's error body arrives in ex.Message and is parsed as
             // EmailPasswordFailureResponse. If that body is not JSON, the parse throws inside
@@ -219,7 +219,7 @@ namespace Assets.Scripts.Common.Services.API
         {
             var promise = new Promise();
 
-            RemoveHeader("Authorization");
+            RemoveHeader(AppStrings.AUTHORIZATION_HEADER_KEY);
 
             var signUpRequest = new EmailSignUpRequest(GetAppsFlyerData())
             {
@@ -595,7 +595,7 @@ namespace Assets.Scripts.Common.Services.API
 
                         // The expired header is removed before the refresh POST. If the refresh
                         // fails, the header stays removed until the next sign-in.
-                        RemoveHeader("Authorization");
+                        RemoveHeader(AppStrings.AUTHORIZATION_HEADER_KEY);
 
                         this.Post<AuthResponse>(_tokenUrl, refreshTokenRequest)
                         .Then(authInfoJson =>
@@ -625,11 +625,11 @@ namespace Assets.Scripts.Common.Services.API
         /// </summary>
         public void TrySendNewMatchRequest()
         {
-            if (PlayerPrefs.HasKey("AF_OPEN_ATTRIBUTION_DATA_KEY"))
+            if (PlayerPrefs.HasKey(AppStrings.AF_OPEN_ATTRIBUTION_DATA_KEY))
             {
                 try
                 {
-                    var reqDataLocal = JsonConvert.DeserializeObject<AFOpenAttributionData>(PlayerPrefs.GetString("AF_OPEN_ATTRIBUTION_DATA_KEY"));
+                    var reqDataLocal = JsonConvert.DeserializeObject<AFOpenAttributionData>(PlayerPrefs.GetString(AppStrings.AF_OPEN_ATTRIBUTION_DATA_KEY));
                     if (reqDataLocal != null)
                     {
                         reqDataLocal.DeepInit();
@@ -640,7 +640,7 @@ namespace Assets.Scripts.Common.Services.API
                                 .Then(success =>
                                 {
                                     if (success)
-                                        PlayerPrefs.DeleteKey("AF_OPEN_ATTRIBUTION_DATA_KEY");
+                                        PlayerPrefs.DeleteKey(AppStrings.AF_OPEN_ATTRIBUTION_DATA_KEY);
                                 });
 
                             return;
@@ -652,18 +652,18 @@ namespace Assets.Scripts.Common.Services.API
                 }
             }
 
-            if (PlayerPrefs.HasKey("AF_CONVERSION_DATA_KEY"))
+            if (PlayerPrefs.HasKey(AppStrings.AF_CONVERSION_DATA_KEY))
             {
                 try
                 {
-                    var reqDataLocal = JsonConvert.DeserializeObject<AFConversionData>(PlayerPrefs.GetString("AF_CONVERSION_DATA_KEY"));
+                    var reqDataLocal = JsonConvert.DeserializeObject<AFConversionData>(PlayerPrefs.GetString(AppStrings.AF_CONVERSION_DATA_KEY));
                     if (reqDataLocal != null && !string.IsNullOrEmpty(reqDataLocal.User_uuid))
                     {
                         SendUserIdFromAppsFlyerDataForMakingMatchRequest(reqDataLocal.User_uuid)
                             .Then(success =>
                             {
                                 if (success)
-                                    PlayerPrefs.DeleteKey("AF_CONVERSION_DATA_KEY");
+                                    PlayerPrefs.DeleteKey(AppStrings.AF_CONVERSION_DATA_KEY);
                             });
                     }
                 }
@@ -762,8 +762,8 @@ namespace Assets.Scripts.Common.Services.API
             res.ExpireDateUTC = DateTime.UtcNow.AddSeconds(res.ExpiresIn);
             AuthInfo = res;
             // The session is saved before the header is set, so a restart restores the same token.
-            PlayerPrefs.SetString("authInfo", JsonConvert.SerializeObject(res));
-            AddHeader("Authorization", res.TokenType + " " + res.AccessToken);
+            PlayerPrefs.SetString(AppStrings.AUTH_INFO_KEY, JsonConvert.SerializeObject(res));
+            AddHeader(AppStrings.AUTHORIZATION_HEADER_KEY, res.TokenType + " " + res.AccessToken);
         }
 
         private AppsFlyerData GetAppsFlyerData()
@@ -772,18 +772,18 @@ namespace Assets.Scripts.Common.Services.API
 
             // The same priority as TrySendNewMatchRequest applies here: open-attribution data wins
             // over conversion data. Without stored data, an empty AppsFlyerData is sent.
-            if (PlayerPrefs.HasKey("AF_OPEN_ATTRIBUTION_DATA_KEY"))
+            if (PlayerPrefs.HasKey(AppStrings.AF_OPEN_ATTRIBUTION_DATA_KEY))
             {
-                var reqDataLocal = JsonConvert.DeserializeObject<AFOpenAttributionData>(PlayerPrefs.GetString("AF_OPEN_ATTRIBUTION_DATA_KEY"));
+                var reqDataLocal = JsonConvert.DeserializeObject<AFOpenAttributionData>(PlayerPrefs.GetString(AppStrings.AF_OPEN_ATTRIBUTION_DATA_KEY));
 
                 data.SetData(reqDataLocal);
 
                 return data;
             }
 
-            if (PlayerPrefs.HasKey("AF_CONVERSION_DATA_KEY"))
+            if (PlayerPrefs.HasKey(AppStrings.AF_CONVERSION_DATA_KEY))
             {
-                var reqDataLocal = JsonConvert.DeserializeObject<AFConversionData>(PlayerPrefs.GetString("AF_CONVERSION_DATA_KEY"));
+                var reqDataLocal = JsonConvert.DeserializeObject<AFConversionData>(PlayerPrefs.GetString(AppStrings.AF_CONVERSION_DATA_KEY));
 
                 data.SetData(reqDataLocal);
 

@@ -87,7 +87,7 @@ namespace Assets.Scripts.Common.Services.Base
 		{
 			var promise = new Promise<T>();
 			var request = UnityWebRequest.Put(url, JsonConvert.SerializeObject(obj));
-			request.SetRequestHeader("Content-Type", "application/json");
+			request.SetRequestHeader(AppStrings.CONTENT_TYPE_HEADER_KEY, AppStrings.CONTENT_TYPE_JSON);
 			coroutineQueue.Run(SendCoroutine(request, promise));
 			return promise;
 		}
@@ -96,7 +96,7 @@ namespace Assets.Scripts.Common.Services.Base
 		{
 			var promise = new Promise();
 			var request = UnityWebRequest.Put(url, JsonConvert.SerializeObject(obj));
-			request.SetRequestHeader("Content-Type", "application/json");
+			request.SetRequestHeader(AppStrings.CONTENT_TYPE_HEADER_KEY, AppStrings.CONTENT_TYPE_JSON);
 			coroutineQueue.Run(SendCoroutine(request, promise));
 			return promise;
 		}
@@ -105,7 +105,7 @@ namespace Assets.Scripts.Common.Services.Base
 		{
 			var promise = new Promise();
 			var request = UnityWebRequest.Put(url, JsonConvert.SerializeObject(obj));
-			request.SetRequestHeader("Content-Type", "application/json");
+			request.SetRequestHeader(AppStrings.CONTENT_TYPE_HEADER_KEY, AppStrings.CONTENT_TYPE_JSON);
 			// UnityWebRequest.Post form-encodes its body, so the request is built with Put to send
 			// the raw JSON string and is then switched to POST.
 			request.method = UnityWebRequest.kHttpVerbPOST;
@@ -117,7 +117,7 @@ namespace Assets.Scripts.Common.Services.Base
 		{
 			var promise = new Promise<T>();
 			var request = UnityWebRequest.Put(url, JsonConvert.SerializeObject(obj));
-			request.SetRequestHeader("Content-Type", "application/json");
+			request.SetRequestHeader(AppStrings.CONTENT_TYPE_HEADER_KEY, AppStrings.CONTENT_TYPE_JSON);
 			request.method = UnityWebRequest.kHttpVerbPOST;
 			coroutineQueue.Run(SendCoroutine(request, promise));
 			return promise;

@@ -232,7 +232,7 @@ namespace Assets.Scripts.Common.Services.ChatService
         {
             var promise = new Promise();
 
-            if (PlayerPrefs.HasKey("authInfo"))
+            if (PlayerPrefs.HasKey(AppStrings.AUTH_INFO_KEY))
             {
                 switch (SendBirdClient.GetConnectionState())
                 {
