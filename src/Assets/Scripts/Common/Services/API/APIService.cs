@@ -27,47 +27,47 @@ namespace Assets.Scripts.Common.Services.API
         #region Private fields
 
         private const string BASE_API_URL = "https://backend.example/api";
-        private const string MATCHINGS_URL = "https://backend.example/api/v1/match/";
-        private const string MATCH_REQUESTS_URL = "https://backend.example/api/v1/match_request/";
-        private const string CELEB_BUNDLES_URL = "https://backend.example/api/v1/celeb_package/";
-        private const string CELEB_BUNDLES_MATCHING_RESULT_URL = "https://backend.example/api/v1/celeb_match/";
-        private const string MATCHED_CELEB_BUNDLES_URL = "https://backend.example/api/v1/celeb_package_user/";
-        private const string CELEB_URL = "https://backend.example/api/v1/celeb/";
-        private const string HOROSCOPE_URL = "https://backend.example/api/v1/horoscope/";
-        private const string PREDICTION_URL = "https://backend.example/api/v1/horoscope_prediction/?horoscope={0}";
-        private const string PREDICTION_FOR_SIGN_URL = "https://backend.example/api/v1/horoscope_prediction/?horoscope={0}&sign={1}";
+        private const string MATCHINGS_URL = BASE_API_URL + "/v1/match/";
+        private const string MATCH_REQUESTS_URL = BASE_API_URL + "/v1/match_request/";
+        private const string CELEB_BUNDLES_URL = BASE_API_URL + "/v1/celeb_package/";
+        private const string CELEB_BUNDLES_MATCHING_RESULT_URL = BASE_API_URL + "/v1/celeb_match/";
+        private const string MATCHED_CELEB_BUNDLES_URL = BASE_API_URL + "/v1/celeb_package_user/";
+        private const string CELEB_URL = BASE_API_URL + "/v1/celeb/";
+        private const string HOROSCOPE_URL = BASE_API_URL + "/v1/horoscope/";
+        private const string PREDICTION_URL = BASE_API_URL + "/v1/horoscope_prediction/?horoscope={0}";
+        private const string PREDICTION_FOR_SIGN_URL = PREDICTION_URL + "&sign={1}";
 
-        private string _pushNotificationsUrl = "https://backend.example/api/push_notifications/device/gcm/";
-        private string _fbSignUpUrl = "https://backend.example/api/auth/convert-token/";
-        private string _tokenUrl = "https://backend.example/api/auth/token/";
-        private string _userProfileUrl = "https://backend.example/api/rest-auth/user/";
-        private string _emailSignUpUrl = "https://backend.example/api/rest-auth/registration/";
-        private string _resetPasswordUrl = "https://backend.example/api/rest-auth/password/reset/";
-        private string _natalChartUrl = "https://backend.example/api/v1/astrochart/natal/calculate/";
-        private string _synastryUrl = "https://backend.example/api/v1/astrochart/synastry/calculate/";
+        private string _pushNotificationsUrl = BASE_API_URL + "/push_notifications/device/gcm/";
+        private string _fbSignUpUrl = BASE_API_URL + "/auth/convert-token/";
+        private string _tokenUrl = BASE_API_URL + "/auth/token/";
+        private string _userProfileUrl = BASE_API_URL + "/rest-auth/user/";
+        private string _emailSignUpUrl = BASE_API_URL + "/rest-auth/registration/";
+        private string _resetPasswordUrl = BASE_API_URL + "/rest-auth/password/reset/";
+        private string _natalChartUrl = BASE_API_URL + "/v1/astrochart/natal/calculate/";
+        private string _synastryUrl = BASE_API_URL + "/v1/astrochart/synastry/calculate/";
         private string _purchaseDataUrl = "https://backend.example/api/v1/user_subscribe/";
-        private string _usersForChattingUrl = "https://backend.example/api/v1/user_match/?";
-        private string _usersCountriesUrl = "https://backend.example/api/v1/user_match_country/?";
-        private string _processMatchRequestUrl = "https://backend.example/api/v1/match_request/{0}/{1}/";
-        private string _markMatchForDashboard = "https://backend.example/api/v1/match/{0}/show_on_dashboard";
+        private string _usersForChattingUrl = BASE_API_URL + "/v1/user_match/?";
+        private string _usersCountriesUrl = BASE_API_URL + "/v1/user_match_country/?";
+        private string _processMatchRequestUrl = MATCH_REQUESTS_URL + "{0}/{1}/";
+        private string _markMatchForDashboard = MATCHINGS_URL + "{0}/show_on_dashboard";
 
-        private string _matchCelebBundleByIdUrl = "https://backend.example/api/v1/celeb_package/{0}/buy/";
+        private string _matchCelebBundleByIdUrl = CELEB_BUNDLES_URL + "{0}/buy/";
 
-        private string _celebBundlesMatchingResultByPackageUrl = "https://backend.example/api/v1/celeb_match/?package={0}&limit=999&offset=0";
-        private string _celebMatchingResultDetailsUrl = "https://backend.example/api/v1/celeb_match/{0}/";
+        private string _celebBundlesMatchingResultByPackageUrl = CELEB_BUNDLES_MATCHING_RESULT_URL + "?package={0}&limit=999&offset=0";
+        private string _celebMatchingResultDetailsUrl = CELEB_BUNDLES_MATCHING_RESULT_URL + "{0}/";
 
-        private string _matchedCelebBundleByIdUrl = "https://backend.example/api/v1/celeb_package_user/{0}/";
-        private string _celebByIdUrl = "https://backend.example/api/v1/celeb/?package={0}&limit=999&offset=0";
-        private string _celebByPackageIdUrl = "https://backend.example/api/v1/celeb/?package=";
+        private string _matchedCelebBundleByIdUrl = MATCHED_CELEB_BUNDLES_URL + "{0}/";
+        private string _celebByIdUrl = CELEB_URL + "?package={0}&limit=999&offset=0";
+        private string _celebByPackageIdUrl = CELEB_URL + "?package=";
 
-        private string _horoscopeBySubjectUrl = "https://backend.example/api/v1/horoscope/?horoscope_subject={0}";
-        private string _horoscopeBySubjectAndTypeUrl = "https://backend.example/api/v1/horoscope/?horoscope_subject={0}&horoscope_type={1}";
+        private string _horoscopeBySubjectUrl = HOROSCOPE_URL + "?horoscope_subject={0}";
+        private string _horoscopeBySubjectAndTypeUrl = HOROSCOPE_URL + "?horoscope_subject={0}&horoscope_type={1}";
 
-        private string HOROSCOPE_SUBJECT_URL = "https://backend.example/api/v1/horoscope_subject/";
-        private string _predictionForSignForFullDateUrl = "https://backend.example/api/v1/horoscope_prediction/?horoscope={0}&sign={1}&date__year={2}&date__month={3}&date__day={4}";
-        private string _predictionForSignForYearAndMonthUrl = "https://backend.example/api/v1/horoscope_prediction/?horoscope={0}&sign={1}&date__year={2}&date__month={3}";
-        private string _predictionForSignForWeekUrl = "https://backend.example/api/v1/horoscope_prediction/?horoscope={0}&sign={1}&date__year={2}&date__week={3}";
-        private string _predictionForSignForYearUrl = "https://backend.example/api/v1/horoscope_prediction/?horoscope={0}&sign={1}&date__year={2}";
+        private string HOROSCOPE_SUBJECT_URL = BASE_API_URL + "/v1/horoscope_subject/";
+        private string _predictionForSignForFullDateUrl = PREDICTION_FOR_SIGN_URL + "&date__year={2}&date__month={3}&date__day={4}";
+        private string _predictionForSignForYearAndMonthUrl = PREDICTION_FOR_SIGN_URL + "&date__year={2}&date__month={3}";
+        private string _predictionForSignForWeekUrl = PREDICTION_FOR_SIGN_URL + "&date__year={2}&date__week={3}";
+        private string _predictionForSignForYearUrl = PREDICTION_FOR_SIGN_URL + "&date__year={2}";
 
         private AuthResponse _authInfo;
         private string _advertID;
@@ -396,7 +396,7 @@ namespace Assets.Scripts.Common.Services.API
         public IPromise<MatchingWithUserModel> GetMatchingWithUser(long id)
         {
             return RefreshToken()
-            .Then(() => this.Get<MatchingWithUserModel>("https://backend.example/api/v1/match//" + id));
+            .Then(() => this.Get<MatchingWithUserModel>(MATCHINGS_URL + "/" + id));
         }
 
         public IPromise<MatchingWithUserModel> MakeMatchingWithUserByData(UserProfileModel model)
@@ -528,7 +528,7 @@ namespace Assets.Scripts.Common.Services.API
             var promise = new Promise();
 
             RefreshToken()
-            .Then(() => Post($"https://backend.example/api/v1/match/{matchId}/delete/", _emptyData))
+            .Then(() => Post($"{MATCHINGS_URL}{matchId}/delete/", _emptyData))
             .Then(() => promise.Resolve())
             .Catch(ErrorCatched);
 
@@ -797,7 +797,7 @@ namespace Assets.Scripts.Common.Services.API
             // The bool is the server's success flag in Result. A transport error rejects instead,
             // so the callers keep their stored keys.
             return RefreshToken()
-            .Then(() => PostJSON<BaseResponse<bool>>("https://backend.example/api/v1/match_request/new", new { id }))
+            .Then(() => PostJSON<BaseResponse<bool>>(MATCH_REQUESTS_URL + "new", new { id }))
             .Then(resp => resp.Result);
         }
 
