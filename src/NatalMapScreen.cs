@@ -46,8 +46,8 @@ public class NatalMapScreen : BaseScreen
 	{
 		// PlaceName is split on commas and only the first and last parts are shown. With no comma,
 		// the same text appears twice.
-		var nameAndEmail = profile.PlaceName.Split(',');
-		ownerBirthdateInfoLabel.text = string.Format("{0}, {1:d MMM yyyy, hh:mm tt}\n{2},{3}", profile.FullName, profile.DateOfBirth.Value, nameAndEmail.First(), nameAndEmail.Last());
+		var placeParts = profile.PlaceName.Split(',');
+		ownerBirthdateInfoLabel.text = string.Format("{0}, {1:d MMM yyyy, hh:mm tt}\n{2},{3}", profile.FullName, profile.DateOfBirth.Value, placeParts.First(), placeParts.Last());
 		
 		descriptions.Clear();
 		container.RemoveChildren<MyNatalChartHouseDescription>();

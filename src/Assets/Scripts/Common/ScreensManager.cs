@@ -622,12 +622,12 @@ namespace Assets.Scripts.Common
                                                                // The local avatar image is kept across the upload
                                                                // and put back onto the profile the upload returns,
                                                                // which may come without it.
-                                                               var avaIm = SharedContent.Instance.UserProfile.AvatarImage;
+                                                               var avatarImage = SharedContent.Instance.UserProfile.AvatarImage;
                                                                APIService.Instance.UploadUserAvatar(SharedContent.Instance.UserProfile).Then(pr =>
                                                                {
                                                                    PlayerPrefs.DeleteKey(AppStrings.AVATAR_SKIPED_KEY);
                                                                    SharedContent.Instance.UserProfile = pr;
-                                                                   SharedContent.Instance.UserProfile.AvatarImage = avaIm;
+                                                                   SharedContent.Instance.UserProfile.AvatarImage = avatarImage;
                                                                    ShowScreen<RegistrationV2MidScreen>(false);
                                                                    ChatService.Instance.UpdateUserInfo();
                                                                });
@@ -824,7 +824,7 @@ namespace Assets.Scripts.Common
         /// </summary>
         private void EditUserProfileScreenSetup() => editUserProfileScreen.SaveAction = profile =>
                                                                                         {
-                                                                                            var oldAva = SharedContent.Instance.UserProfile.AvatarImage;
+                                                                                            var oldAvatarImage = SharedContent.Instance.UserProfile.AvatarImage;
                                                                                             APIService.Instance.UpdateUserProfile(profile)
                                                                                                         .Then(p =>
                                                                                                         {
@@ -845,7 +845,7 @@ namespace Assets.Scripts.Common
                                                                                                                     })
                                                                                                                     .Catch(ex =>
                                                                                                                     {
-                                                                                                                        SharedContent.Instance.UserProfile.AvatarImage = oldAva;
+                                                                                                                        SharedContent.Instance.UserProfile.AvatarImage = oldAvatarImage;
                                                                                                                         HandleError(ex);
                                                                                                                     });
                                                                                                             }

@@ -15,9 +15,9 @@ namespace Assets.Scripts.UI
         protected override void OnNavigationComplete()
         {
             // Logged on every arrival at the screen, tagged with the user's registration flow.
-            var al = new AnalyticLog { Key = AppStrings.PROFILE_FILLED_EVENT_KEY };
-            al.Parameters.Add("reg_flow", SharedContent.Instance.UserProfile.RegistrationFlow.ToString());
-            MessageBroker.Default.Publish(new AnalyticLogMessage(al));
+            var log = new AnalyticLog { Key = AppStrings.PROFILE_FILLED_EVENT_KEY };
+            log.Parameters.Add("reg_flow", SharedContent.Instance.UserProfile.RegistrationFlow.ToString());
+            MessageBroker.Default.Publish(new AnalyticLogMessage(log));
             base.OnNavigationComplete();
         }
 

@@ -48,10 +48,10 @@ namespace Assets.Scripts.UI
 
 		public void Next_Click(bool isSkipTime)
 		{
-			var bd = model.DateOfBirth.Value.Date;
+			var date = model.DateOfBirth.Value.Date;
 			// Skipping the time stores noon; seconds are always dropped.
-			var pt = isSkipTime ? new TimeSpan(12, 0, 0) : timepicker.PickedTime;
-			model.DateOfBirth = new DateTime(bd.Year, bd.Month, bd.Day,pt.Hours, pt.Minutes, 0);
+			var time = isSkipTime ? new TimeSpan(12, 0, 0) : timepicker.PickedTime;
+			model.DateOfBirth = new DateTime(date.Year, date.Month, date.Day,time.Hours, time.Minutes, 0);
 			model.IsBirthTimeSetted = true;
 
 			ConfirmAction.Invoke(model);

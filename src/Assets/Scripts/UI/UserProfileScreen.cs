@@ -95,10 +95,10 @@ namespace Assets.Scripts.UI
 			{
 				// A chart fetched here is cached in the shared profile so later visits skip the
 				// request.
-				APIService.Instance.GetNatalHoroscope().Then(nc =>
+				APIService.Instance.GetNatalHoroscope().Then(natalChart =>
 				{
-					SharedContent.Instance.UserProfile.NatalChart = nc;
-					SetStoiesUI(nc, SharedContent.Instance.UserProfile.Gender);
+					SharedContent.Instance.UserProfile.NatalChart = natalChart;
+					SetStoiesUI(natalChart, SharedContent.Instance.UserProfile.Gender);
 				});
 			}
 			

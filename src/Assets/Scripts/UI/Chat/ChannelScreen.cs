@@ -436,9 +436,9 @@ namespace Assets.Scripts.UI.Chat
             }
         }
 
-        private void DeleteMessage(BaseChatMessage ctm)
+        private void DeleteMessage(BaseChatMessage message)
         {
-            currentChannel.DeleteMessage(ctm.BaseMessage, ex =>
+            currentChannel.DeleteMessage(message.BaseMessage, ex =>
             {
                 if (ex != null)
                 {
@@ -447,7 +447,7 @@ namespace Assets.Scripts.UI.Chat
                     return;
                 }
                 // update view incase of success
-                OnMessageDeleted(currentChannel, ctm.BaseMessage.MessageId);
+                OnMessageDeleted(currentChannel, message.BaseMessage.MessageId);
             });
         }
 

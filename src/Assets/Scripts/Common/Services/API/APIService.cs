@@ -479,12 +479,11 @@ namespace Assets.Scripts.Common.Services.API
 
         public IPromise<KeyValuePair<string, string>> ResetPassword(string email)
         {
-            // The e-mail goes in the request body as a form field, despite the variable name
-            // "headers". This call needs no token, because the user is signed out when resetting a
-            // password.
-            var headers = new Dictionary<string, string>() { { "email", email } };
+            // The e-mail goes in the request body as a form field. This call needs no token,
+            // because the user is signed out when resetting a password.
+            var form = new Dictionary<string, string>() { { "email", email } };
 
-            return this.Post<KeyValuePair<string, string>>(_resetPasswordUrl, headers);
+            return this.Post<KeyValuePair<string, string>>(_resetPasswordUrl, form);
         }
 
         public IPromise<List<MatchingWithCelebretyModel>> GetMatchingsForBundle(long bundleId)
