@@ -1004,12 +1004,8 @@ namespace Assets.Scripts.Common
             matchingRequestsPopup.ShowInviteFriends = InviteFriends;
 
             matchingRequestsPopup.AcceptMatchRequest =
-            id =>
+            requestId =>
             {
-                // The id is copied into a local so the nested callbacks below use this request's
-                // id.
-                var requestId = id;
-
                 void hasSubscriptionAction()
                 {
                     buySubscriptionScreen.Hide();
@@ -1040,11 +1036,8 @@ namespace Assets.Scripts.Common
             };
 
             matchingRequestsPopup.RejectMatchRequest =
-            id =>
+            requestId =>
             {
-
-                var requestId = id;
-
                 APIService.Instance.ProcessMatchingRequest(requestId, false).Then(_ => matchingRequestsPopup.OnRequestProceed(true, requestId))
                                                                             .Catch(_ => matchingRequestsPopup.OnRequestProceed(false, requestId));
             };

@@ -345,9 +345,7 @@ namespace Assets.Scripts.UI
             var time = timepicker.PickedTime;
             
             // Seconds are dropped, so a stored 10:15:42 is saved back as 10:15:00.
-            var dt = new DateTime(date.Year, date.Month, date.Day, time.Hours, time.Minutes, 00);
-
-            profile.DateOfBirth = dt;
+            profile.DateOfBirth = new DateTime(date.Year, date.Month, date.Day, time.Hours, time.Minutes, 00);
 
             SaveAction.Invoke(profile);
         }

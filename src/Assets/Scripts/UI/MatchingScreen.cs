@@ -331,10 +331,9 @@ namespace Assets.Scripts.UI
                 var sorted = notmatchedBundles.OrderBy(x => x.Price).ToList();
                 foreach (var bundle in sorted)
                 {
-                    var id = bundle.Id;
                     // Skips bundles that already have an item, so repeated loads add only new
                     // bundles and existing banners are not rebuilt.
-                    if (exists.FirstOrDefault(bi => bi.BundleModel.Id == id) == null)
+                    if (exists.FirstOrDefault(bi => bi.BundleModel.Id == bundle.Id) == null)
                     {
                         Instantiate(celebretiesBannerItemPrefab, container).Init(bundle);
                     }

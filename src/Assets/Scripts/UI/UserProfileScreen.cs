@@ -159,7 +159,7 @@ namespace Assets.Scripts.UI
 		private void SetupImage(Texture2D tex)
 		{
 			// Matches the image's width to height ratio, e.g. 1200 by 800 gives 1.5.
-			storyAspectRatioFitter.aspectRatio = (float)tex.width / (float)tex.height;
+			storyAspectRatioFitter.aspectRatio = (float)tex.width / tex.height;
 			storyImage.texture = tex;
 		}
 	}

@@ -26,7 +26,7 @@ namespace Assets.Scripts.Common.Services.Google
                 {
                     var res = JsonConvert.DeserializeObject<GeocodingResponse>(response);
                     var place = res.Results.LastOrDefault();
-                    promise.Resolve(place != null ? place : new GeocodingResult());
+                    promise.Resolve(place ?? new GeocodingResult());
                 },
                 ex => promise.Reject(ex));
 
