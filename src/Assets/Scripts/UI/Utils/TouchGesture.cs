@@ -17,23 +17,26 @@ namespace Assets.Scripts.UI.Utils
         public UnityEvent onRightSwipe = new UnityEvent();
 
         private bool isHorizontal;
+        /// <summary>The scroll view a vertical drag is passed on to, found once when it begins.</summary>
+        private ScrollRect parentScroll;
 
         public void OnBeginDrag(PointerEventData eventData)
         {
             isHorizontal = Mathf.Abs(eventData.delta.x) > Mathf.Abs(eventData.delta.y);
-            if (!isHorizontal) ParentScroll()?.OnBeginDrag(eventData);
+            parentScroll = isHorizontal ? null : ParentScroll();
+            parentScroll?.OnBeginDrag(eventData);
         }
 
         public void OnDrag(PointerEventData eventData)
         {
-            if (!isHorizontal) ParentScroll()?.OnDrag(eventData);
+            parentScroll?.OnDrag(eventData);
         }
 
         public void OnEndDrag(PointerEventData eventData)
         {
             if (!isHorizontal)
             {
-                ParentScroll()?.OnEndDrag(eventData);
+                parentScroll?.OnEndDrag(eventData);
                 return;
             }
 
